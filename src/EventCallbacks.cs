@@ -1,5 +1,6 @@
 using NAudio.CoreAudioApi.Interfaces;
 using System;
+using AudioAdapter = MultichannelAsioRenderer.AudioAdapter;
 
 /// <summary>
 /// Receives audio-session notifications through NAudio's IAudioSessionEventsHandler and logs only

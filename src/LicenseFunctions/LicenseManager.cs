@@ -10,7 +10,8 @@ namespace LicenseFunctions
     {
         private const string consumerKey = "YOUR_CONSUMER_KEY";
         private const string consumerSecret = "YOUR_CONSUMER_SECRET";
-        private const string hostUrl = "https://license-server.example";
+        // The licence server; the setting MULTICHANNELASIORENDERER_LICENSE_SERVER can point elsewhere.
+        private static readonly string hostUrl = Environment.GetEnvironmentVariable("MULTICHANNELASIORENDERER_LICENSE_SERVER") ?? "https://license-server.example";
 
         private HttpClient client = new HttpClient();
         private string licenseKey = "";

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Utilities;
 using System.Text;
+using AudioAdapter = MultichannelAsioRenderer.AudioAdapter;
 
 namespace Logging
 {

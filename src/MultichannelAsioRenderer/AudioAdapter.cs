@@ -7,8 +7,6 @@
  using System.Text;
  using System.Threading;
  using DirectShow;
- using DumpLibrary;
- using Log4NetEx;
  using LicenseFunctions;
  using Logging;
  using MultichannelAsioRenderer.GUI;
@@ -1179,7 +1177,7 @@ namespace MultichannelAsioRenderer
 
                     if(desiredOutputSampleRate != 0)
                     {
-                        outputWaveFormat.SampleRate = desiredOutputSampleRate;
+                        outputWaveFormat = WaveFormat.CreateIeeeFloatWaveFormat(desiredOutputSampleRate, deviceFormat.Channels);
                     }
                 }
                 else

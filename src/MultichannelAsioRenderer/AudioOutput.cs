@@ -203,6 +203,11 @@ namespace MultichannelAsioRenderer
             return new WaveFormatExtensible(GetBestSampleRate(inputSampleRate), 32, DriverOutputChannelCount);
         }
 
+        public WaveFormat OutputWaveFormat
+        {
+            get { return provider == null ? null : provider.WaveFormat; }
+        }
+
         public PlaybackState PlaybackState
         {
             get

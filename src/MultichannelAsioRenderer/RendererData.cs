@@ -739,7 +739,7 @@ namespace MultichannelAsioRenderer
                 WaveFormatExtensible f = (WaveFormatExtensible)WaveFormat.MarshalFromPtr(formatPtr);
                 foreach (SPEAKER s in Enum.GetValues(typeof(SPEAKER)))
                 {
-                    if ((f.dwChannelMask & ((uint)s)) == ((uint)s))
+                    if (((uint)Marshal.ReadInt32(formatPtr, 20) & ((uint)s)) == ((uint)s))
                         channelNames.Add(s);
                 }
             }

@@ -1,4 +1,4 @@
-namespace Properties {
+namespace MultichannelAsioRenderer.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
@@ -26,7 +26,7 @@ namespace Properties {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("MultichannelAsioRenderer.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -64,6 +64,15 @@ namespace Properties {
             get {
                 object obj = ResourceManager.GetObject("htl_brivera", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string: the head of the log page, sent first on every connection.
+        /// </summary>
+        public static string StatisticsJS {
+            get {
+                return ResourceManager.GetString("StatisticsJS", resourceCulture);
             }
         }
     }

@@ -5,6 +5,7 @@ namespace Utilities
     using System.Collections.Generic;
     using System.Runtime.InteropServices;
     using System.Threading;
+    using AudioAdapter = MultichannelAsioRenderer.AudioAdapter;
 
     /// <summary>
     /// Description of DsReferenceClock.

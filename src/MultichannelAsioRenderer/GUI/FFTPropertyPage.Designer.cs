@@ -2,6 +2,7 @@ using NAudio.Wave;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using MultiChannelPlay;
 
 namespace MultichannelAsioRenderer.GUI
 {

@@ -1,8 +1,7 @@
 using System;
 using System.Windows.Forms;
-using MultiChannelPlay;
 
-namespace MultiChannelAsioRenderer.GUI
+namespace MultichannelAsioRenderer.GUI
 {
     partial class VirtualSpeakerForm
     {
@@ -26,6 +25,7 @@ namespace MultiChannelAsioRenderer.GUI
         /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
         protected override void Dispose(bool disposing)
         {
+            speakerLayout1.DisposeTimer();
             if (disposing && (components != null))
             {
                 components.Dispose();
@@ -49,7 +49,7 @@ namespace MultiChannelAsioRenderer.GUI
             this.buttonAutoArrange = new System.Windows.Forms.Button();
             this.buttonCre = new System.Windows.Forms.Button();
             this.panel2 = new System.Windows.Forms.Panel();
-            this.speakerLayout1 = new MultiChannelPlay.SpeakerLayout();
+            this.speakerLayout1 = new SpeakerLayout();
             this.panel1.SuspendLayout();
             this.panel2.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.speakerLayout1)).BeginInit();

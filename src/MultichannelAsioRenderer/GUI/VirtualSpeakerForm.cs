@@ -6,16 +6,16 @@ using Sonic;
 using System.Reflection;
 using NAudio.Wave;
 
-namespace MultiChannelAsioRenderer.GUI
+namespace MultichannelAsioRenderer.GUI
 {
     [Guid("CFEC950F-7F24-40D1-A5F5-6C557BD21E84")]
     [ComVisible(true)]
-    public partial class VirtualSpeakerForm : BasePropertyPage
+    public partial class VirtualSpeakerForm : BasePropertyPage, IUpdateData
     {
         /// <summary>
         /// Set in OnConnect. Every handler below assumes it is non-null.
         /// </summary>
-        private MultiChannelAsioRenderer asioRenderer = null;
+        private MultichannelAsioRenderer asioRenderer = null;
 
         public VirtualSpeakerForm()
         {
@@ -23,6 +23,7 @@ namespace MultiChannelAsioRenderer.GUI
             // The layout stays locked until the room is enabled through one of the check boxes.
             speakerLayout1.Enabled = false;
             speakerLayout1.OnSpeakerPositionChanged += OnSpeakerPositionChanged;
+            speakerLayout1.SetTimer();
         }
 
         ~VirtualSpeakerForm()
@@ -31,14 +32,14 @@ namespace MultiChannelAsioRenderer.GUI
 
         public void OnSpeakerPositionChanged(object sender)
         {
-            this.asioRenderer.SaveDependantToRegistry(this.asioRenderer.InputWaveFormat.Channels, this.asioRenderer.OutputWaveFormat.Channels);
+            this.asioRenderer.Data.SaveDependantToRegistry(this.asioRenderer.InputWaveFormat.Channels, this.asioRenderer.OutputWaveFormat.Channels);
         }
 
         /// <summary>
         /// Refreshes the page from the renderer's current speaker room. It may be called from any
         /// thread.
         /// </summary>
-        public void updateData(object sender, MultiChannelASioRendererEventArgs e)
+        public void updateData(object sender, MultichannelAsioRendererEventArgs e)
         {
             // The renderer can raise its event off the UI thread, so the call is posted to this
             // page's thread and re-entered there with the same arguments.
@@ -69,8 +70,8 @@ namespace MultiChannelAsioRenderer.GUI
 
         public override Sonic.HRESULT OnConnect(IntPtr pUnknown)
         {
-            this.asioRenderer = (MultiChannelAsioRenderer)Marshal.GetObjectForIUnknown(pUnknown);
-            asioRenderer.updateAsioData += new EventHandler<MultiChannelASioRendererEventArgs>(updateData);
+            this.asioRenderer = (MultichannelAsioRenderer)Marshal.GetObjectForIUnknown(pUnknown);
+            asioRenderer.updateData += new EventHandler<MultichannelAsioRendererEventArgs>(updateData);
             // Fills the page once with the current room. Null arguments are fine because
             // updateData never reads them.
             updateData(null,null);
@@ -81,16 +82,16 @@ namespace MultiChannelAsioRenderer.GUI
         {
             // The new room must reach the layout before auto-arrange, which works on the layout's
             // room.
-            this.asioRenderer.createNewSpeakerRoom();
+            this.asioRenderer.Data.createNewSpeakerRoom();
             this.speakerLayout1.setVirtualSpeakerRoom(this.asioRenderer.SpeakerRoom);
             this.speakerLayout1.autoArrangeSpeakers();
-            this.asioRenderer.SaveDependantToRegistry(this.asioRenderer.InputWaveFormat.Channels, this.asioRenderer.OutputWaveFormat.Channels);
+            this.asioRenderer.Data.SaveDependantToRegistry(this.asioRenderer.InputWaveFormat.Channels, this.asioRenderer.OutputWaveFormat.Channels);
         }
 
         private void buttonAutoArrange_Click(object sender, EventArgs e)
         {
              this.speakerLayout1.autoArrangeSpeakers();
-            this.asioRenderer.SaveDependantToRegistry(this.asioRenderer.InputWaveFormat.Channels, this.asioRenderer.OutputWaveFormat.Channels);
+            this.asioRenderer.Data.SaveDependantToRegistry(this.asioRenderer.InputWaveFormat.Channels, this.asioRenderer.OutputWaveFormat.Channels);
             
         }
 
@@ -107,7 +108,7 @@ namespace MultiChannelAsioRenderer.GUI
                 this.asioRenderer.SpeakerRoom.loadFromFile(dlg.FileName);
                 // Refresh the layout and check boxes from the loaded file before storing it.
                 updateData(null, null);
-                this.asioRenderer.SaveDependantToRegistry(this.asioRenderer.InputWaveFormat.Channels, this.asioRenderer.OutputWaveFormat.Channels);
+                this.asioRenderer.Data.SaveDependantToRegistry(this.asioRenderer.InputWaveFormat.Channels, this.asioRenderer.OutputWaveFormat.Channels);
             }
         }
 

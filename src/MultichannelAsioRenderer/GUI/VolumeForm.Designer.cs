@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace MultiChannelAsioRenderer.GUI
+namespace MultichannelAsioRenderer.GUI
 {
     partial class VolumeForm
     {

@@ -7,13 +7,13 @@ using DirectShow.BaseClasses;
 using NAudio.Gui;
 using System.Drawing;
 
-namespace MultiChannelAsioRenderer.GUI
+namespace MultichannelAsioRenderer.GUI
 {
     [Guid("D7F65996-ACB0-40A8-AE14-69AA8613CF8C")]
     [ComVisible(true)]    
-    public partial class VolumeForm : BasePropertyPage
+    public partial class VolumeForm : BasePropertyPage, IUpdateData
     {
-        private MultiChannelAsioRenderer asioRenderer = null;
+        private MultichannelAsioRenderer asioRenderer = null;
         private VolumeSlider[] sliders;
         private int channels;
         /// <summary>
@@ -34,7 +34,7 @@ namespace MultiChannelAsioRenderer.GUI
         /// Rebuilds one labelled slider per output channel and reloads all levels from the
         /// renderer.
         /// </summary>
-        public void updateData(object sender, MultiChannelASioRendererEventArgs e)
+        public void updateData(object sender, MultichannelAsioRendererEventArgs e)
         {
             // Same thread marshalling as the speaker page, and events after disposal are dropped.
             if (this.InvokeRequired)
@@ -83,7 +83,14 @@ namespace MultiChannelAsioRenderer.GUI
                     s.Size = new Size(160, 15);
                     // Volume is set before VolumeChanged is hooked, so filling in the stored level
                     // does not call volumeChanged or save.
-                    s.Volume = (float)this.asioRenderer.Volumes.getVolume(i);
+                    if (this.asioRenderer.Volumes != null)
+                    {
+                        s.Volume = (float)this.asioRenderer.Volumes.getVolume(i);
+                    }
+                    else
+                    {
+                        s.Volume = 0.0F;
+                    }
                     l.Height = 15;
                     s.VolumeChanged += new EventHandler(this.volumeChanged);
                     this.Controls.Add(l);
@@ -91,7 +98,7 @@ namespace MultiChannelAsioRenderer.GUI
                 }
                 this.ResumeLayout(false);
                 this.PerformLayout();
-                this.masterVolume.Volume = (float)this.asioRenderer.MasterVolume.getMasterVolume();
+                this.masterVolume.Volume = this.asioRenderer.MasterVolume;
             }
             
         }
@@ -103,8 +110,8 @@ namespace MultiChannelAsioRenderer.GUI
 
         public override HRESULT OnConnect(IntPtr pUnknown)
         {
-            this.asioRenderer = (MultiChannelAsioRenderer)Marshal.GetObjectForIUnknown(pUnknown);
-            asioRenderer.updateAsioData += new EventHandler<MultiChannelASioRendererEventArgs>(updateData);
+            this.asioRenderer = (MultichannelAsioRenderer)Marshal.GetObjectForIUnknown(pUnknown);
+            asioRenderer.updateData += new EventHandler<MultichannelAsioRendererEventArgs>(updateData);
             updateData(null, null);
             return COMHelper.NOERROR;
         }    
@@ -112,10 +119,10 @@ namespace MultiChannelAsioRenderer.GUI
         private void masterVolume_VolumeChanged(object sender, EventArgs e)
         {           
             VolumeSlider slider = (VolumeSlider)sender;
-            this.asioRenderer.MasterVolume.setMasterVolume(slider.Volume);
+            this.asioRenderer.MasterVolume = slider.Volume;
             // The save is skipped while either wave format is not yet known.
             if (this.asioRenderer != null && this.asioRenderer.InputWaveFormat != null && this.asioRenderer.OutputWaveFormat != null)
-                this.asioRenderer.SaveDependantToRegistry(
+                this.asioRenderer.Data.SaveDependantToRegistry(
                     this.asioRenderer.InputWaveFormat.Channels, this.asioRenderer.OutputWaveFormat.Channels);            
         }
 
@@ -133,7 +140,7 @@ namespace MultiChannelAsioRenderer.GUI
                 }
             }
             if (this.asioRenderer != null && this.asioRenderer.InputWaveFormat != null && this.asioRenderer.OutputWaveFormat != null)
-                this.asioRenderer.SaveDependantToRegistry(
+                this.asioRenderer.Data.SaveDependantToRegistry(
                     this.asioRenderer.InputWaveFormat.Channels, this.asioRenderer.OutputWaveFormat.Channels);
         }
     }

@@ -5,6 +5,7 @@ using NAudio.Wave;
 using NAudio.Utils;
 
 using Utilities;
+using AudioAdapter = MultichannelAsioRenderer.AudioAdapter;
 
 namespace NAudio.Wave
 {

@@ -7,6 +7,7 @@ using NAudio.Wave;
 using NAudio.Utils;
 using NAudio.Wave.SampleProviders;
 using Utilities;
+using AudioAdapter = MultichannelAsioRenderer.AudioAdapter;
 
 namespace NAudio.Wave
 {

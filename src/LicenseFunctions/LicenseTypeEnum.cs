@@ -1,0 +1,10 @@
+namespace LicenseFunctions
+{
+    public enum LicenseTypeEnum
+    {
+        None,
+        Trial,
+        Commercial,
+        CommercialOfflineActivated
+    }
+}
