@@ -4,12 +4,7 @@
 set -u
 cd "$(dirname "$0")"
 
-SUDO=""; [ "$(id -u)" != 0 ] && command -v sudo >/dev/null && SUDO="sudo"
-if ! command -v mono >/dev/null || ! command -v Xvfb >/dev/null || ! ls /usr/lib/libgdiplus.so* >/dev/null 2>&1; then
-    $SUDO apt-get update -qq && DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y -qq mono-complete xvfb libgdiplus >/dev/null
-fi
-
-dotnet build MultichannelAsioRenderer.slnx -c Debug -v q -nologo || { echo "0 passed, 1 failed"; exit 1; }
+bash build.sh || { echo "0 passed, 1 failed"; exit 1; }
 
 packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
@@ -17,11 +12,14 @@ runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 Xvfb :97 -screen 0 1280x1024x24 -nolisten tcp >/dev/null 2>&1 &
 xvfb=$!
 trap 'kill $xvfb 2>/dev/null' EXIT
-export DISPLAY=:97 MONO_IOMAP=all
+export DISPLAY=:97
 sleep 1
 
 rm -f tests/results.xml
-mono "$runner" tests/bin/Debug/net48/Tests.dll -xml tests/results.xml -parallel none
+# The tests write settings to the registry: Mono keeps it under $HOME, so they get a home of their own.
+home="$(mktemp -d)"
+(cd "$home" && HOME="$home" mono --debug "$runner" "$OLDPWD/tests/bin/Debug/net48/Tests.dll" -xml "$OLDPWD/tests/results.xml" -parallel none -noshadow -appdomains denied)
+rm -rf "$home"
 python3 - <<'PY'
 import xml.etree.ElementTree as ET, sys
 try:

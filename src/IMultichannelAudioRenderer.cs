@@ -5,6 +5,7 @@ using System.Security.Permissions;
 using DirectShow;
 using System.Runtime.CompilerServices;
 using NAudio.CoreAudioApi;
+using NAudio.Wave;
 using MultichannelAudioRenderer;
 
 // IMultichannelAudioRenderer can be used in COM, expose all API functions through this interface

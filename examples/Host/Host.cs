@@ -13,7 +13,7 @@ using NAudio.Wave;
 using Sonic;
 using Renderer = MultichannelAsioRenderer.MultichannelAsioRenderer;
 
-static class Host
+public static class Host
 {
     [STAThread]
     static int Main(string[] args)
@@ -22,14 +22,16 @@ static class Host
         {
             MultichannelAsioRenderer.AudioAdapter.IsInstalling = true;
             bool register = args[0] == "--register";
-            int hr = register ? BaseFilter.RegisterFilter(typeof(Renderer)) : BaseFilter.UnregisterFilter(typeof(Renderer));
+            int hr;
             if (register)
             {
+                hr = BaseFilter.RegisterFilter(typeof(Renderer));
                 Renderer.RegisterCOM(typeof(Renderer));
             }
             else
             {
                 Renderer.UnregisterCOM(typeof(Renderer));
+                hr = BaseFilter.UnregisterFilter(typeof(Renderer));
             }
             Console.WriteLine((register ? "Registered " : "Unregistered ") + typeof(Renderer).GUID.ToString("B") + ": " + new HRESULT(hr));
             return hr;
@@ -91,7 +93,7 @@ static class Host
     }
 
     /// <summary>An audio media type whose format block is the file's own WAVEFORMATEX(TENSIBLE).</summary>
-    static AMMediaType MediaTypeOf(WaveFormat format)
+    public static AMMediaType MediaTypeOf(WaveFormat format)
     {
         var bytes = new MemoryStream();
         format.Serialize(new BinaryWriter(bytes));
@@ -116,7 +118,7 @@ static class Host
     }
 
     /// <summary>The source's streaming thread: timestamped samples of 100 ms, then end of stream once played.</summary>
-    static void Deliver(WaveFileReader reader, Renderer filter)
+    public static void Deliver(WaveFileReader reader, Renderer filter)
     {
         var buffer = new byte[reader.WaveFormat.AverageBytesPerSecond / 10 / reader.WaveFormat.BlockAlign * reader.WaveFormat.BlockAlign];
         long time = 0;
@@ -144,7 +146,7 @@ static class Host
     /// <summary>The property frame: every page of the filter's PropPageSetup on a tab of one window.</summary>
     static Form PropertyFrame(Renderer filter)
     {
-        var frame = new Form { Text = "Multichannel Asio Renderer Properties", Width = 640, Height = 480 };
+        var frame = new Form { Text = "Multichannel Asio Renderer Properties" };
         var tabs = new TabControl { Dock = DockStyle.Fill };
         frame.Controls.Add(tabs);
         IntPtr unknown = Marshal.GetIUnknownForObject(filter);
@@ -152,6 +154,7 @@ static class Host
         {
             var page = (BasePropertyPage)Activator.CreateInstance(type);
             page.OnConnect(unknown);
+            frame.ClientSize = new System.Drawing.Size(Math.Max(frame.ClientSize.Width, page.ClientSize.Width + 8), Math.Max(frame.ClientSize.Height, page.ClientSize.Height + 30));
             page.TopLevel = false;
             page.FormBorderStyle = FormBorderStyle.None;
             page.Dock = DockStyle.Fill;

@@ -117,7 +117,7 @@ namespace MultichannelAsioRenderer
                 if (cmOutputChannels == 0 && cmInputChannels == 0)
                     return null;
 
-                if (channelMapping == null && DSPProvider != null)
+                if (DSPProvider != null)
                     channelMapping = DSPProvider.ChannelMapping;
 
                 int o = cmOutputChannels;

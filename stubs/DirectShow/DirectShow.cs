@@ -215,3 +215,11 @@ namespace DirectShow.Interfaces
     {
     }
 }
+
+namespace DirectShow.MediaTypes
+{
+    // The older version's pin imports this namespace of the base-class library; nothing of it is used.
+    internal static class NamespaceAnchor
+    {
+    }
+}

@@ -39,12 +39,13 @@ namespace NAudio.Wave
                 }
                 return type.GetGenericArguments().All(IsAllowed);
             }
-            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime))
+            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(object))
             {
                 return true;
             }
-            // Besides the listed primitive-like types, only types from the application's own
-            // assemblies are accepted.
+            // Besides the listed primitive-like types and plain objects (the lock objects of the
+            // stored smoothing parameters), only types from the application's own assemblies are
+            // accepted.
             Assembly assembly = type.Assembly;
             return assembly == typeof(PreMergeToMergedDeserializationBinder).Assembly
                 || assembly == typeof(Vector2D).Assembly
