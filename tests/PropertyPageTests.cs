@@ -116,6 +116,10 @@ namespace Tests
                 Find<Button>(page, "buttonCre").PerformClick();
                 Assert.NotSame(before, graph.Filter.SpeakerRoom);
                 Assert.Equal(3, graph.Filter.SpeakerRoom.getSpeakers().Count);
+                // A speaker moved (dragged, stored or loaded) stays where it is when the page refreshes.
+                graph.Filter.SpeakerRoom.getSpeakers()[0].Position = new Vector2D(33, 44);
+                page.updateData(null, null);
+                Assert.Equal(33, graph.Filter.SpeakerRoom.getSpeakers()[0].Position.X);
                 Find<CheckBox>(page, "checkBoxSpatialMode").Checked = true;
                 Assert.Equal(NAudio.Wave.VirtualSpeakerRoom.VolumeProjectionMode.SpatialMode, graph.Filter.SpeakerRoom.volumeProjectionMode);
                 Assert.True(graph.Filter.SpeakerRoom.getVolumeProcessor().Enabled);

@@ -387,12 +387,13 @@ namespace MultichannelAsioRenderer.GUI
                 return;
 
             // A null room is ignored and the previous room kept, so this method cannot clear it.
-            // Setting a room always re-runs the automatic arrangement, which replaces dragged
-            // positions.
+            // Only a room that has no layout yet is arranged, so dragged, stored and loaded
+            // positions are kept.
             this.room = room;
 
             // auto-arrange speakers
-            autoArrangeSpeakers();
+            if (!room.IsLayouted)
+                autoArrangeSpeakers();
 
             Invalidate();
             Update();
