@@ -99,7 +99,13 @@ namespace Tests
                 Assert.False(mapping[2, 0]);
                 ChannelGrid grid = Find<ChannelGrid>(page, "channelGrid");
                 Assert.Equal("FRONT_LEFT (1)", grid.Columns[0].HeaderText);
-                grid.Rows[2].Cells[0].Value = true;
+                // One click on a box, as the mouse gives it, with no other click after it.
+                System.Drawing.Rectangle box = grid.GetCellDisplayRectangle(0, 2, false);
+                var click = new MouseEventArgs(MouseButtons.Left, 1, box.X + box.Width / 2, box.Y + box.Height / 2, 0);
+                foreach (string handler in new[] { "OnMouseDown", "OnMouseUp", "OnMouseClick" })
+                {
+                    typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { click });
+                }
                 graph.Filter.getChannelMapping(out mapping);
                 Assert.True(mapping[2, 0] && mapping[0, 0] && mapping[1, 1]);
             }

@@ -29,6 +29,8 @@ namespace MultichannelAsioRenderer.GUI
                     CommitEdit(DataGridViewDataErrorContexts.Commit);
                 }
             };
+            // Mono's grid does not report a clicked box as dirty, so a click ends the edit itself.
+            CellContentClick += delegate { EndEdit(); };
             CellValueChanged += delegate(object sender, DataGridViewCellEventArgs e)
             {
                 if (!settingMap && e.RowIndex >= 0 && GridChanged != null)

@@ -508,9 +508,8 @@ namespace NAudio.Wave
 
 
 
-            // An output renderer starts from a cleared range.
-            if (IsOutputRenderer)
-                Array.Clear(buffer, offset, count);
+            // Every provider starts from a cleared range, so an output with no input routed to it is silent.
+            Array.Clear(buffer, offset, count);
 
             // Nothing routed: silence, with the full count reported.
             if (localMapping.Count() == 0)

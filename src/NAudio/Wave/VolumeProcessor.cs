@@ -257,8 +257,8 @@ namespace NAudio.Wave
             }
             try
             {
-                // Even channels use the right gain and odd channels use the left gain.
-                SmoothingParameter rorl = (channel % 2 == 0) ? this.rightVolume[channel] : this.leftVolume[channel];
+                // Even channels (front left, ...) use the left gain and odd channels use the right gain.
+                SmoothingParameter rorl = (channel % 2 == 0) ? this.leftVolume[channel] : this.rightVolume[channel];
                 int end = offset + count;
                 for (int i = offset; i < end; i++)
                 {
