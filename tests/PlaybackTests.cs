@@ -91,8 +91,9 @@ namespace Tests
         public void AFilePlaysOnTheMappedOutputsAtTheUnlicensedLevel()
         {
             float[][] played = Play(1);
-            // Sines of 0.5 and 0.25 at 0.2 (unlicensed) over the second of the file.
-            Assert.InRange(played[0].Length, Rate - 100, Rate + 2048);
+            // Sines of 0.5 and 0.25 at 0.2 (unlicensed) over the second of the file, which the rate
+            // matching (BufferedSampleProvider's PID, at most 1%) may stretch or shrink.
+            Assert.InRange(played[0].Length, Rate - Rate / 100, Rate + Rate / 100 + 2048);
             Assert.InRange(Rms(played[0], 0, 1), 0.9 * 0.0707, 1.1 * 0.0707);
             Assert.InRange(Rms(played[1], 0, 1), 0.9 * 0.0354, 1.1 * 0.0354);
             Assert.Equal(0, played[2].Sum(s => Math.Abs(s)));
@@ -118,9 +119,11 @@ namespace Tests
         public void ANegativeBalanceLowersTheRightOutputsAndAPositiveOneTheLeft()
         {
             float[][] played = Play(2, filter => filter.put_Balance(-2000), filter => filter.put_Balance(2000));
-            // 0.8^10 = 0.107 of the 0.0707 left and 0.0354 right levels, once the gains have ramped.
-            Assert.InRange(Rms(played[0], 0.6, 0.35), 0.9 * 0.0707, 1.1 * 0.0707);
-            Assert.InRange(Rms(played[1], 0.6, 0.35), 0.9 * 0.0038, 1.1 * 0.0038);
+            // 0.8^10 = 0.107 of the 0.0707 left and 0.0354 right levels. The first balance is the first
+            // change to the right gain, so it holds from the first frame; the second reaches the card
+            // at about 0.85 s of what was played, as the filter runs ahead of it, and then ramps.
+            Assert.InRange(Rms(played[0], 0.1, 0.5), 0.9 * 0.0707, 1.1 * 0.0707);
+            Assert.InRange(Rms(played[1], 0.1, 0.5), 0.9 * 0.0038, 1.1 * 0.0038);
             Assert.InRange(Rms(played[0], -0.35, 0.35), 0.9 * 0.0076, 1.1 * 0.0076);
             Assert.InRange(Rms(played[1], -0.35, 0.35), 0.9 * 0.0354, 1.1 * 0.0354);
         }
