@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using MultichannelAsioRenderer;
 using NAudio.Utils;
@@ -66,6 +67,42 @@ namespace Tests
                 Assert.Equal(0f, output[i + 1]);
                 Assert.Equal(-0.25f, output[i + 2], 3);
             }
+        }
+
+        [Fact]
+        public void AnInputWithoutRendererKeepsTheNumberingAndAnEndedInputFallsSilent()
+        {
+            TestSetup.Init();
+            IRendererData data = RendererData.Create(null);
+            var stereo = WaveFormat.CreateIeeeFloatWaveFormat(48000, 2);
+            // The first input has no renderer data and is skipped, but its channel keeps number 0.
+            var mixer = new DSPSampleProvider(new IDSPSampleProvider[] { new ConstantInput(0.25f, null), new ConstantInput(0.5f, data, 48000, 4800) },
+                stereo, data, false);
+            mixer.ChannelMapping = new ConcurrentDictionary<int, List<int>> { [0] = new List<int> { 1 } };
+            var output = new float[2 * 480];
+            mixer.Read(output, 0, output.Length);
+            Assert.Equal(0.5f, output[output.Length - 2], 3);
+            for (int n = 0; n < 12; n++)
+            {
+                mixer.Read(output, 0, output.Length);
+            }
+            Assert.All(output, sample => Assert.Equal(0f, sample));
+
+            // Without inputs (a reload in progress) a read delivers nothing.
+            Assert.Equal(0, new DSPSampleProvider(null, stereo, data, false).Read(output, 0, output.Length));
+        }
+
+        [Fact]
+        public void EachSpectrumBarAveragesTheMagnitudesOfItsFrequencyRange()
+        {
+            // 1024 bins over 48000 Hz: bin 200 is 9375 Hz, inside bar 8 (8820 to 9922.5 Hz).
+            var bins = new NAudio.Dsp.Complex[1024];
+            bins[200].X = 10;
+            bins[201].X = 10;
+            float[] bars = new FftEventArgs(bins, 48000).FrequencyBars;
+            Assert.Equal(8, System.Array.IndexOf(bars, bars.Max()));
+
+            Assert.All(new FftEventArgs(new NAudio.Dsp.Complex[1024], 48000).NormalizedMagnitudes, m => Assert.Equal(0f, m));
         }
 
         [Theory]
@@ -138,12 +175,14 @@ namespace Tests
         {
             private readonly float value;
             private readonly IRendererData data;
+            private int remaining;
 
-            public ConstantInput(float value, IRendererData data)
+            public ConstantInput(float value, IRendererData data, int rate = 44100, int samples = int.MaxValue)
             {
                 this.value = value;
                 this.data = data;
-                WaveFormat = WaveFormat.CreateIeeeFloatWaveFormat(44100, 1);
+                remaining = samples;
+                WaveFormat = WaveFormat.CreateIeeeFloatWaveFormat(rate, 1);
             }
 
             public override IRendererData Data
@@ -153,6 +192,8 @@ namespace Tests
 
             public override int Read(float[] buffer, int offset, int count)
             {
+                count = System.Math.Min(count, remaining);
+                remaining -= count;
                 for (int i = 0; i < count; i++)
                 {
                     buffer[offset + i] = value;

@@ -22,6 +22,10 @@ namespace Tests
             // Far ahead of the stream time: the correction is limited to OutputMin.
             pid.ProcessVariable = 20000000;
             Assert.Equal(-0.01, pid.ControlVariable(TimeSpan.FromTicks(100000)));
+
+            // No time since the last update: still a number within the range.
+            pid.ProcessVariable = 20000000;
+            Assert.Equal(-0.01, pid.ControlVariable(TimeSpan.Zero));
         }
     }
 }

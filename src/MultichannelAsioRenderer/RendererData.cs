@@ -405,12 +405,12 @@ namespace MultichannelAsioRenderer
         public Utilities.EqualizerBand[] Bands
         {
             get { return bands; }
-            // Requires InputWaveFormat to have been set first, since that is where the equalizer
-            // is created.
+            // Requires InputWaveFormat to have been set first; the equalizer is rebuilt on the new
+            // bands.
             set
             {
                 bands = value;
-                equalizer.Update();
+                equalizer = new Equalizer(bands, inputWaveFormat);
             }
         }
 

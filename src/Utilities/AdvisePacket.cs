@@ -30,7 +30,7 @@ namespace Utilities
             Periodic = false;
             RefTime = refTime;
             Event = hEvent;
-            AdviseCookie = _ADVICETOKENCOUNTER++;
+            AdviseCookie = System.Threading.Interlocked.Increment(ref _ADVICETOKENCOUNTER) - 1;
         }
 
         public AdvisePacket(long startTime, long periodTime, IntPtr hSemaphore)
@@ -40,7 +40,7 @@ namespace Utilities
             PeriodTime = periodTime;
             Event = IntPtr.Zero;
             this.hSemaphore = hSemaphore;
-            AdviseCookie = _ADVICETOKENCOUNTER++;
+            AdviseCookie = System.Threading.Interlocked.Increment(ref _ADVICETOKENCOUNTER) - 1;
         }
 
         public void SignalWaitHandle()

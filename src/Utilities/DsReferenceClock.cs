@@ -18,6 +18,10 @@ namespace Utilities
         private ulong _freq;
         private ulong _currentTime;
         /// <summary>
+        /// The part of a 100 ns unit not yet added to _currentTime.
+        /// </summary>
+        private double _fraction;
+        /// <summary>
         /// Static, so the rate is shared by every clock instance.
         /// </summary>
         private static double _playRate;
@@ -115,7 +119,10 @@ namespace Utilities
                     ulong timeElapsed = (ulong)(realTime - _lastTime);
                     _lastTime = realTime;
                     double deltaT = (double)timeElapsed / _freq;		//time passed in seconds
-                    _currentTime += (ulong)(deltaT * TIME_FACTOR * _playRate);		//currentTime is in 100 ns
+                    // The fraction of a unit is carried to the next call, so short calls lose no time.
+                    double units = deltaT * TIME_FACTOR * _playRate + _fraction;
+                    _currentTime += (ulong)units;		//currentTime is in 100 ns
+                    _fraction = units - Math.Floor(units);
                 }
             }
             return _currentTime;

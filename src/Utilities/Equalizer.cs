@@ -69,7 +69,9 @@ namespace Utilities
                 for (var band = 0; band < bandCount; band++)
                 {
                     buffer[offset + i] = filters[ch, band].Transform(buffer[offset + i]);
-                    buffer[offset + i] = filters2[ch, band].Transform(buffer[offset + i]);
+                    // One low-pass per channel; cascading it per band would multiply its resonance.
+                    if (band == 0)
+                        buffer[offset + i] = filters2[ch, band].Transform(buffer[offset + i]);
                 }
             }
         }

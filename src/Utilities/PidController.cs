@@ -42,7 +42,8 @@ namespace Utilities
             // Differentiate the Process Variable and determine the derivative term.
             double derivativeError = (ProcessVariable - ProcessVariableLast);
             double derivativeTime = (double)timeSinceLastUpdate.Ticks;
-            double DTerm = GainDerivative * (derivativeError / derivativeTime);
+            // No time passed: no derivative, instead of a division by zero.
+            double DTerm = derivativeTime == 0 ? 0 : GainDerivative * (derivativeError / derivativeTime);
 
             double value = (GainProportional * error) + Iterm - DTerm;
             value = Clamp(value);

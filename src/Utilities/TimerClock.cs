@@ -16,18 +16,18 @@ namespace Utilities
         {
             get
             {
-                return System.DateTime.Now.Ticks - m_start + timeOffset;
+                return System.DateTime.UtcNow.Ticks - m_start + timeOffset;
             }
         }
 
         public TimerClock()
         {
-            m_start = System.DateTime.Now.Ticks;
+            m_start = System.DateTime.UtcNow.Ticks;
         }
 
         public void Reset(long currentTime)
         {
-            m_start = System.DateTime.Now.Ticks;
+            m_start = System.DateTime.UtcNow.Ticks;
             timeOffset = currentTime;
         }
     }

@@ -427,11 +427,11 @@ namespace NAudio.Wave
         /// <returns>number of samples read</returns>
         public override int Read(float[] buffer, int offset, int count)
         {
-            // Without a renderer the whole buffer is zeroed and count is still reported, so the
+            // Without a renderer the requested range is zeroed and count is still reported, so the
             // caller keeps pulling.
             if (Data.Renderer == null)
             {
-                for (int n = 0; n < buffer.Length; n++)
+                for (int n = offset; n < offset + count; n++)
                     buffer[n] = 0;
                 return count;
             }

@@ -86,15 +86,17 @@ namespace NAudio.Wave
             get { return this.rendererData; }
         }
 
+        private bool canStream = true;
+
         public bool CanStream
         {
             set
             {
-                CanStream = value;
+                canStream = value;
             }
             get
             {
-                return true;
+                return canStream;
             }
         }
 
@@ -482,7 +484,7 @@ namespace NAudio.Wave
             }
             int cnt = 0;
 
-            List<IDSPSampleProvider> localInputs = new List<IDSPSampleProvider>(inputs);
+            List<IDSPSampleProvider> localInputs = inputs == null ? null : new List<IDSPSampleProvider>(inputs);
 
             Dictionary<int, List<int>> localMapping=null;
 
@@ -514,7 +516,7 @@ namespace NAudio.Wave
             // Nothing routed: silence, with the full count reported.
             if (localMapping.Count() == 0)
             {
-                Array.Clear(buffer, 0, buffer.Length);
+                Array.Clear(buffer, offset, count);
                 return count;
             }
 
@@ -544,7 +546,7 @@ namespace NAudio.Wave
                     cnt = Math.Max(readCount / inputChannels * outputChannelCount, cnt);
 
                     // inputOffsetChannel is the global index used by the mapping. Inputs skipped
-                    // for a missing Data do not advance it.
+                    // for a missing Data advance it by their channel count (below).
                     for (int inputChannel = 0; inputChannel < inputChannels; inputChannel++)
                     {
                         for (int outputChannel = 0; outputChannel < outputChannelCount; outputChannel++)
@@ -552,8 +554,9 @@ namespace NAudio.Wave
                             if (localMapping.ContainsKey(outputChannel) && localMapping[outputChannel].Contains(inputOffsetChannel))
                             {
                                 /*
-                                 * Prepare input buffer
+                                 * Prepare input buffer; frames the input did not deliver stay silent
                                  */
+                                Array.Clear(tempBuffer, 0, bufferCount);
 
                                 if (inputChannels == 1)
                                     Buffer.BlockCopy(inputBuffer, 0, tempBuffer, 0, readCount * 4);
@@ -573,6 +576,7 @@ namespace NAudio.Wave
                                 }
 
                                 if (!this.IsOutputRenderer)
+                                    lock (this.processors)
                                     foreach (SampleProcessor s in this.processors)
                                     {
                                         s.processBuffer(tempBuffer, 0, bufferCount, outputChannel, this.sampleCounter, this.outputWaveFormat.SampleRate);
@@ -601,7 +605,7 @@ namespace NAudio.Wave
 
                                         float val2 = 0;
                                         if (AudioAdapter.Instance.AutomaticGainControl)
-                                            val2 = mixOutParams[outputChannel].GetOutput(val) + mixInParams[inputChannel].GetOutput(cmp);
+                                            val2 = mixOutParams[outputChannel].GetOutput(val) + mixInParams[inputOffsetChannel].GetOutput(cmp);
                                         else
                                             val2 = val + cmp;
 
@@ -634,6 +638,8 @@ namespace NAudio.Wave
 
                     }
                 }
+                else if (input != null)
+                    inputOffsetChannel += input.WaveFormat.Channels;
             }
 
             // The spectrum is taken from the whole output block after mixing.

@@ -126,8 +126,8 @@ namespace NAudio.Wave
             float[] normalized = new float[mags.Length];
             for (int i = 0; i < mags.Length;i++){
                 // This divides by max minus min. If every tracked magnitude is equal, the height
-                // is zero and the results become infinity or NaN.
-                normalized[i] = 1 / this.MagintudeHeight * mags [i];
+                // is zero and the results stay 0.
+                normalized[i] = this.MagintudeHeight == 0 ? 0 : 1 / this.MagintudeHeight * mags [i];
             }
             return normalized;
         }
@@ -182,10 +182,9 @@ namespace NAudio.Wave
             // The analysed range is capped at 22050 Hz. At 48000 Hz the Nyquist limit of 24000 is
             // cut to 22050, giving 20 bars of 1102.5 Hz each.
             float size = (nyquist > 22050 ? 22050 : nyquist) / barCount;
-            // This works out to range divided by (range / 20) divided by 20, which is always 1.
-            // Each bar therefore averages a single magnitude, so only magnitude indices 0 to 19
-            // are used.
-            float indices = ((nyquist > 22050 ? 22050 : nyquist) / size) / barCount;
+            // The magnitudes span 0 to Nyquist, so each bar averages the magnitudes that fall in
+            // its size. Example: 256 magnitudes at 48000 Hz give 11.76 magnitudes per bar.
+            float indices = size / (nyquist / magnitudes.Length);
 
             float[] bars = new float[barCount];
             lb = new float[barCount];

@@ -34,11 +34,11 @@ namespace NAudio.Wave
         }
 
         /// <summary>
-        /// This does not dispose the reader, so the file stays open until the reader itself is
-        /// collected.
+        /// Disposes the reader, which closes the file.
         /// </summary>
         public void Dispose()
         {
+            audiofilereader.Dispose();
         }
     }
 }

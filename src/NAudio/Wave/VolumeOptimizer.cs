@@ -3,7 +3,7 @@ using System.Linq;
 namespace NAudio.Wave
 {
     /// <summary>
-    /// Scales samples by a gain that follows the buffer peak. Quiet samples below 0.2 reset the
+    /// Scales samples by a gain that follows the buffer peak. Quiet samples below 0.2 in magnitude reset the
     /// gain to 1, and every output is halved.
     /// </summary>
     class VolumeOptimizer : SampleProcessor
@@ -19,16 +19,15 @@ namespace NAudio.Wave
 
         public override void processBuffer(float[] buffer, int offset, int count, int channel, long sampleCounter, long sampleRate)
         {
-            // The peak is taken over the whole array, not just the range from offset to offset +
-            // count.
-            float max = buffer.Max();
+            // The peak is the largest magnitude in the range from offset to offset + count.
+            float max = buffer.Skip(offset).Take(count).Max(x => System.Math.Abs(x));
             max = max > 1 ? 1 : max;
             float calculatedVolume = oldVolume;
             int noffset = offset + count;
 
             for (int i = offset; i < noffset; i++)
             {
-                if(buffer[i] < 0.2)
+                if(System.Math.Abs(buffer[i]) < 0.2)
                 {
                     calculatedVolume = 1.0f;
                 }
