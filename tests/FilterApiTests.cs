@@ -49,6 +49,21 @@ namespace Tests
                 graph.Filter.getMasterVolume(out master);
                 Assert.Equal(0.75f, master);
             }
+
+            // Without registry persistence the master volume is full, not silent.
+            using (var graph = new TestGraph())
+            {
+                graph.Filter.setRegistryPersistence(false);
+                try
+                {
+                    Assert.Equal(0, graph.Connect(new WaveFormat(48000, 16, 2)));
+                    Assert.Equal(1f, graph.Filter.Data.Volumes.MasterVolume);
+                }
+                finally
+                {
+                    graph.Filter.setRegistryPersistence(true);
+                }
+            }
         }
 
         [Fact]
@@ -60,6 +75,9 @@ namespace Tests
                 int volume, balance;
                 Assert.Equal(COMHelper.S_OK, graph.Filter.put_Volume(-1000));
                 Assert.Equal(0.349f, graph.Filter.MasterVolume, 3);
+                graph.Filter.get_Volume(out volume);
+                // The gain is kept to three decimals, so the value read back is within a few units.
+                Assert.InRange(volume, -1005, -995);
                 Assert.Equal(COMHelper.S_OK, graph.Filter.put_Volume(0));
                 graph.Filter.get_Volume(out volume);
                 Assert.Equal(0, volume);
@@ -68,7 +86,10 @@ namespace Tests
                 Assert.Equal(1f, graph.Filter.LeftVolume);
                 Assert.Equal(0.107f, graph.Filter.RightVolume, 3);
                 graph.Filter.get_Balance(out balance);
-                Assert.True(balance < 0);
+                Assert.InRange(balance, -2005, -1995);
+                graph.Filter.put_Balance(1000);
+                graph.Filter.get_Balance(out balance);
+                Assert.InRange(balance, 995, 1005);
                 graph.Filter.put_Balance(0);
                 graph.Filter.get_Balance(out balance);
                 Assert.Equal(0, balance);
@@ -80,6 +101,8 @@ namespace Tests
         {
             using (var graph = new TestGraph())
             {
+                // Before a connection nothing is buffered.
+                Assert.Equal(0f, graph.Filter.GetBufferDuration());
                 Assert.Equal(0, graph.Connect(new WaveFormat(48000, 16, 2)));
                 int length;
                 Assert.Equal(RendererError.NoError, graph.Filter.GetBufferLength(out length));

@@ -136,6 +136,7 @@ namespace Costura
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Assembly ResolveAssembly(string assemblyName)
         {
+            lock (nullCache)
             if (nullCache.ContainsKey(assemblyName))
             {
                 return null;
@@ -150,7 +151,8 @@ namespace Costura
             var loadFromEmbeddedResources = ReadFromEmbeddedResources(assemblyNames, symbolNames, requestedAssemblyName);
             if (loadFromEmbeddedResources == null)
             {
-                nullCache.Add(assemblyName, true);
+                lock (nullCache)
+                    nullCache[assemblyName] = true;
                 // Only an exact Retargetable flag falls back to a normal load; the name stays in
                 // nullCache anyway.
                 if (requestedAssemblyName.Flags == AssemblyNameFlags.Retargetable)

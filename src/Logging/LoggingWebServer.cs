@@ -107,7 +107,10 @@ namespace Logging
 
                         byte[] buffer = Encoding.UTF8.GetBytes(text);
 
+                        // The list is locked while it is written to, so no connection is added,
+                        // written or closed by another thread meanwhile.
                         if (contexts != null)
+                            lock (contexts)
                             foreach (HttpListenerContext ctx in new List<HttpListenerContext>(contexts))
                             {
                                 try
@@ -203,8 +206,11 @@ namespace Logging
                                 SendStatistics(ctx);
                                 return;
                             }
-                            contexts.Add(ctx);
-                            SendRaw(ctx, MultichannelAsioRenderer.Properties.Resources.StatisticsJS);
+                            lock (contexts)
+                            {
+                                contexts.Add(ctx);
+                                SendRaw(ctx, MultichannelAsioRenderer.Properties.Resources.StatisticsJS);
+                            }
                             SendString("Logging Webserver running...");
 
 
@@ -234,14 +240,13 @@ namespace Logging
     }
             public void CloseConnections()
             {
+                lock (contexts)
                 foreach (HttpListenerContext ctx in new List<HttpListenerContext>(contexts))
                 {
                     try
                     {
-                        // This is only queued; the logging thread writes it to every registered
-                        // connection.
-                        SendString("</body></html>");
-                        SendRaw(ctx, "\r\n");
+                        // Written straight to the connection, which is closed right after.
+                        SendRaw(ctx, "</body></html>\r\n");
                         ctx.Response.OutputStream.Flush();
                         ctx.Response.Close();
                     }

@@ -1048,7 +1048,7 @@ namespace MultichannelAsioRenderer
                 {
                     foreach (RendererData r in renderers)
                     {
-                        if (r.Renderer.IsStreaming)
+                        if (r.Renderer != null && r.Renderer.IsStreaming)
                         {
                             return (true);
                         }
@@ -1065,7 +1065,7 @@ namespace MultichannelAsioRenderer
             {
                 foreach (RendererData r in renderers)
                 {
-                    if (r.Renderer.GetState(100, out FilterState istate) == Sonic.COMHelper.VFW_S_STATE_INTERMEDIATE)
+                    if (r.Renderer != null && r.Renderer.GetState(100, out FilterState istate) == Sonic.COMHelper.VFW_S_STATE_INTERMEDIATE)
                     {
                         return (true);
                     }
@@ -1426,6 +1426,7 @@ namespace MultichannelAsioRenderer
             if (DriverList == null || DriverList.Count() == 0)
             {
                 setDriverName("", false);
+                isLoadingFromRegistry = false;
             }
             else
             {
@@ -1463,8 +1464,6 @@ namespace MultichannelAsioRenderer
                     SetDesiredOutputSampleRate(sr);
                 }
 
-                // This reset runs only when at least one driver exists; the empty-list branch
-                // leaves the flag set, which keeps SaveToRegistry from writing.
                 isLoadingFromRegistry = false;
             }
 

@@ -19,7 +19,7 @@ namespace MultichannelAsioRenderer
         /// </summary>
         ///
         /// <returns>
-        /// Always S_OK.
+        /// The base disconnect's result.
         /// </returns>
         ///
         public override int Disconnect()
@@ -33,7 +33,7 @@ namespace MultichannelAsioRenderer
             AudioAdapter.Instance._LOGSRV.SendString("************************ DISCONNECTED renderer.");
             Utilities.UtilityFunctions.RefreshTray();
 
-            return COMHelper.NOERROR;
+            return hr;
         }
     }
 }

@@ -260,6 +260,7 @@ namespace MultichannelAsioRenderer
         #region Constructor
         public AudioOutput(AudioOutputDeviceType selectDevices = AudioOutputDeviceType.AsioDevice)
         {
+            System.Threading.Interlocked.Increment(ref liveInstances);
             this.selectDevices = selectDevices;
             // Device enumeration is skipped while installing; the list is built on first access to
             // DeviceList instead.
@@ -470,6 +471,7 @@ namespace MultichannelAsioRenderer
             }
             catch (Exception e)
             {
+                wasApiOut?.Dispose();
                 wasApiOut = null;
                 AudioAdapter.Instance._LOGSRV.SendString("InitWasApiDevice: " + e.Message);
                 lastError = "Driver " + currentDevice.DeviceNameType + " initialization error!";
@@ -952,7 +954,9 @@ namespace MultichannelAsioRenderer
         ~AudioOutput()
         {
             // The finalizer stops playback and releases the shared players. Because they are
-            // static, this also affects any other live instance.
+            // static, only the last instance does so, and no other live instance loses them.
+            if (System.Threading.Interlocked.Decrement(ref liveInstances) > 0)
+                return;
             Stop();
 
             DisposeDevices();
@@ -960,6 +964,8 @@ namespace MultichannelAsioRenderer
         #endregion
 
         static object lockObject = new object();
+
+        static int liveInstances = 0;
     }
 
     [

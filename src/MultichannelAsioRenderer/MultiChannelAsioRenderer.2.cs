@@ -35,10 +35,9 @@ namespace MultiChannelAsioRenderer
         private string[] asioDriverNames;
 
         /// <summary>
-        /// Static, so all instances of the filter in the process share it. When true, the next
-        /// OnReceive rebuilds the whole ASIO pipeline.
+        /// Per filter instance. When true, the next OnReceive rebuilds the whole ASIO pipeline.
         /// </summary>
-        private static bool needInit = true;
+        private bool needInit = true;
 
         private WaveFormat inputWaveFormat;
         private WaveFormat outputWaveFormat;
@@ -242,7 +241,8 @@ namespace MultiChannelAsioRenderer
                     if (!asioOut.Driver.IsSampleRateSupported((double)inputWaveFormat.SampleRate))
                     {
                         // A null asioOut keeps needInit true in OnReceive, so samples pass through
-                        // base processing without output.
+                        // base processing without output. The driver is released first.
+                        asioOut.Dispose();
                         asioOut = null;
                         LastErrorMessage = "Input Samplerate not supported by ASIO Driver.";
                         updateData();
@@ -290,7 +290,7 @@ namespace MultiChannelAsioRenderer
                 // count. When the driver reports no input channels, the previous room (or null)
                 // stays.
                 createNewSpeakerRoom();
-                if (_virtualSpeakerRoomData != null)
+                if (_virtualSpeakerRoomData != null && virtualSpeakerRoom != null)
                 {
                     virtualSpeakerRoom.DeSerialize(_virtualSpeakerRoomData);
                 }
@@ -602,7 +602,9 @@ namespace MultiChannelAsioRenderer
             {
                 hr = base.Pause();
                 // Output stops before the buffers are cleared, and the driver is released. The
-                // next samples then need a fresh setup.
+                // next samples then need a fresh setup. FilterLock keeps OnReceive from using the
+                // driver meanwhile.
+                lock (this.FilterLock)
                 if (this.asioOut != null)
                 {
                     asioOut.Stop();
@@ -621,6 +623,7 @@ namespace MultiChannelAsioRenderer
             {
                 hr = base.Stop();
 
+                lock (this.FilterLock)
                 if (asioOut != null)
                 {
                     asioOut.Stop();
@@ -641,6 +644,7 @@ namespace MultiChannelAsioRenderer
             {
                 hr = base.EndOfStream();
 
+                lock (this.FilterLock)
                 if (this.asioOut != null)
                 {
                     asioOut.Stop();
@@ -695,8 +699,9 @@ namespace MultiChannelAsioRenderer
         /// <returns></returns>
         public int get_Volume(out int plVolume)
         {
-            // With the master volume at 1 this reports 0, the loudest DirectShow value.
-            int ret = (int)(1000 * (-1 + Math.Pow(10, 1 - masterVolume.getMasterVolume())));
+            // The inverse of put_Volume: with the master volume at 1 this reports 0, the loudest
+            // DirectShow value, and at 0 it reports -10000.
+            int ret = (int)Math.Round(10000 * Math.Pow(masterVolume.getMasterVolume(), 0.1) - 10000);
             plVolume = ret;
             return COMHelper.S_OK;
         }

@@ -576,8 +576,9 @@ namespace MultichannelAsioRenderer
                     }
                 }
 
-                for (int n = 0; n < channelBuffer.Length; n++)
+                for (int n = 0; n < InputWaveFormat.Channels; n++)
                 {
+                    // Only the current format's channels are written; the arrays may hold more.
                     // The write position is the sample start plus PREBUFFER, to match the earlier
                     // tStart passed to base.Run. Every channel gets the same position so the
                     // channels stay aligned.
@@ -613,6 +614,10 @@ namespace MultichannelAsioRenderer
 
         public float GetBufferDuration()
         {
+            if (Data == null || Data.Inputs == null)
+            {
+                return 0;
+            }
             lock (AudioAdapter.syncRoot)
             {
                 float max = 0;
@@ -1145,9 +1150,9 @@ namespace MultichannelAsioRenderer
         {
             plVolume = 0;
             float vol = MasterVolume;
-            // Turns the linear master gain back into an integer as 1000 * (10^(1 - vol) - 1). A
-            // gain of 1.0 gives 0.
-            int vol2 = (int)(1000.0 * (-1 + Math.Pow(10, (1 - vol))));
+            // The inverse of put_Volume: 10000 * vol^(1/10) - 10000. A gain of 1.0 gives 0 and a
+            // gain of 0 gives -10000.
+            int vol2 = (int)Math.Round(10000.0 * Math.Pow(vol, 0.1) - 10000.0);
             plVolume = vol2;
             return COMHelper.S_OK;
         }
@@ -1201,14 +1206,15 @@ namespace MultichannelAsioRenderer
             if (RightVolume == 1.0f)
             {
                 ratio = LeftVolume;
-                vol2 = (int)(1000.0 * (-1 + Math.Pow(10, (1 - ratio))));
+                // The inverse of put_Balance's curve: 10000 - 10000 * ratio^(1/10).
+                vol2 = (int)Math.Round(10000.0 - 10000.0 * Math.Pow(ratio, 0.1));
 
                 plBalance = vol2;
                 return COMHelper.S_OK;
             }
 
             ratio = RightVolume;
-            vol2 = (int)(1000.0 * (-1 + Math.Pow(10, (1 - ratio))));
+            vol2 = (int)Math.Round(10000.0 - 10000.0 * Math.Pow(ratio, 0.1));
             plBalance = -vol2;
             return COMHelper.S_OK;
         }

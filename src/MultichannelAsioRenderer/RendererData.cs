@@ -36,7 +36,7 @@ namespace MultichannelAsioRenderer
         private byte[] _channelMappingData;
         private byte[] _volumesData;
         private byte[] _virtualSpeakerRoomData;
-        private double _masterVolumeData;
+        private double _masterVolumeData = 1;
         private int instanceNumber;
         private string fileName;
         private ConcurrentDictionary<int, List<int>> channelMapping;

@@ -723,7 +723,8 @@ namespace MultichannelAudioRenderer {
             return LastErrorCode;
         }
         public int getInputChannelCount() {
-            return inputWaveFormat.Channels;
+            // No input connected yet: no channels, as the current filter reports.
+            return inputWaveFormat == null ? 0 : inputWaveFormat.Channels;
         }
         public int getOutputChannelCount() {
             return OutputChannelCount;
