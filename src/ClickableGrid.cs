@@ -90,6 +90,12 @@ public class ClickableGrid : SourceGrid.Grid
     /// </summary>
     public void setChannelMap(Dictionary<int, List<int>> mapping)
     {
+        // Off the UI thread the whole update is posted, so the cells are set after the rebuild.
+        if (InvokeRequired)
+        {
+            BeginInvoke(new MethodInvoker(delegate { setChannelMap(mapping); }));
+            return;
+        }
         Initialize();
 
         for (int i = 1; i <= InputChannelCount; i++)

@@ -129,6 +129,10 @@ namespace Tests
                 Find<CheckBox>(page, "checkBoxSpatialMode").Checked = true;
                 Assert.Equal(NAudio.Wave.VirtualSpeakerRoom.VolumeProjectionMode.SpatialMode, graph.Filter.SpeakerRoom.volumeProjectionMode);
                 Assert.True(graph.Filter.SpeakerRoom.getVolumeProcessor().Enabled);
+                // A room in user mode (a loaded preset) stays enabled when the page refreshes.
+                graph.Filter.SpeakerRoom.volumeProjectionMode = NAudio.Wave.VirtualSpeakerRoom.VolumeProjectionMode.UserMode;
+                page.updateData(null, null);
+                Assert.True(graph.Filter.SpeakerRoom.getVolumeProcessor().Enabled);
             }
         }
 
@@ -141,6 +145,10 @@ namespace Tests
                 Control viewer = Find<Control>(page, "spectrumBarViewer1");
                 FieldInfo data = viewer.GetType().GetField("fftData", BindingFlags.NonPublic | BindingFlags.Instance);
                 Assert.True(Pump(() => data.GetValue(viewer) != null));
+                // A page the frame has let go receives no more spectra.
+                page.OnDisconnect();
+                data.SetValue(viewer, null);
+                Assert.False(Pump(() => data.GetValue(viewer) != null));
             }
         }
 

@@ -94,13 +94,15 @@ namespace MultiChannelPlay
         {
             Pen pen = new Pen(getColor(Color.Blue), 2);
             g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, 20, 20);
-            g.FillRectangle(new SolidBrush(getColor(Color.Gray)), new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
+            using (Brush solid = new SolidBrush(getColor(Color.Gray)))
+            g.FillRectangle(solid, new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
             float emSize = 10;
             Font drawFont = new Font(FontFamily.GenericSansSerif, emSize, FontStyle.Regular);
             var txtsize = g.MeasureString(speaker.speakerNumber.ToString(), drawFont);
             var tx = (SPEAKER_SIZE - (int)txtsize.Width) / 2;
             var ty = (SPEAKER_SIZE - (int)txtsize.Height) / 2;
-            g.DrawString(speaker.speakerNumber.ToString(), drawFont, new SolidBrush(getColor(Color.Black)), (int)speaker.Position.X + tx, (int)speaker.Position.Y + ty);
+            using (Brush solid = new SolidBrush(getColor(Color.Black)))
+            g.DrawString(speaker.speakerNumber.ToString(), drawFont, solid, (int)speaker.Position.X + tx, (int)speaker.Position.Y + ty);
             // The projection from the room is drawn as a line starting at the speaker's top-left
             // corner.
             Vector2D speakerPositionInRoom = room.calculateProjection(speaker);
@@ -116,7 +118,11 @@ namespace MultiChannelPlay
             Font drawFont1 = new Font(FontFamily.GenericSansSerif, emSize1, FontStyle.Regular);
 
             // The volume text goes just below the box, at a small font size.
-            g.DrawString(speaker.volume.ToString(), drawFont1, new SolidBrush(getColor(Color.Black)), (int)speaker.Position.X + tx, (int)speaker.Position.Y + ty + SPEAKER_SIZE);
+            using (Brush solid = new SolidBrush(getColor(Color.Black)))
+            g.DrawString(speaker.volume.ToString(), drawFont1, solid, (int)speaker.Position.X + tx, (int)speaker.Position.Y + ty + SPEAKER_SIZE);
+            pen.Dispose();
+            drawFont.Dispose();
+            drawFont1.Dispose();
         }
 
         /// <summary>
@@ -145,14 +151,18 @@ namespace MultiChannelPlay
             }
             Pen pen = new Pen(getColor(Color.Yellow), 2);
             g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, 20, 20);
-            g.FillRectangle(new SolidBrush(getColor(Color.Gray)), new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
+            using (Brush solid = new SolidBrush(getColor(Color.Gray)))
+            g.FillRectangle(solid, new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
             var speakerText = "U";
             float emSize = 10;
             Font drawFont = new Font(FontFamily.GenericSansSerif, emSize, FontStyle.Regular);
             var txtsize = g.MeasureString(speakerText, drawFont);
             var tx = (SPEAKER_SIZE - (int)txtsize.Width) / 2;
             var ty = (SPEAKER_SIZE - (int)txtsize.Height) / 2;
-            g.DrawString(speakerText, drawFont, new SolidBrush(getColor(Color.Black)), (int)speaker.Position.X + tx, (int)speaker.Position.Y + ty);
+            using (Brush solid = new SolidBrush(getColor(Color.Black)))
+            g.DrawString(speakerText, drawFont, solid, (int)speaker.Position.X + tx, (int)speaker.Position.Y + ty);
+            pen.Dispose();
+            drawFont.Dispose();
         }
 
 
@@ -162,6 +172,7 @@ namespace MultiChannelPlay
             var center = room.calculateCentroid();
             var bpmLine = room.getBpmLine().ScaleBy(80);
             g.DrawLine(pen, (float)(center.X - bpmLine.X), (float)(center.Y - bpmLine.Y), (float)(center.X + bpmLine.X), (float)(center.Y + bpmLine.Y));
+            pen.Dispose();
         }
 
         private void paintCentroid(Vector2D centroid, Graphics g)
@@ -169,6 +180,7 @@ namespace MultiChannelPlay
             Pen pen = new Pen(getColor(Color.Red), 2);
             // Draws a 20 px circle centred on the centroid, hence the 10 px offset.
             g.DrawEllipse(pen, new Rectangle((int)centroid.X-10, (int)centroid.Y -10, SPEAKER_SIZE, SPEAKER_SIZE));
+            pen.Dispose();
         }
 
         protected override void OnPaint(PaintEventArgs pe)
@@ -244,6 +256,9 @@ namespace MultiChannelPlay
 
         private void SpeakerLayout_MouseUp(object sender, MouseEventArgs e)
         {
+            // The volumes follow where the speaker was dropped.
+            if (dragging && room != null)
+                room.calculateVolumesProjection();
             dragging = false;
             // Clears the cursor confinement set while dragging.
             Cursor.Clip = Rectangle.Empty;
@@ -254,7 +269,7 @@ namespace MultiChannelPlay
             if (dragging && dragSpeaker != null)
             {
                 // Volumes are computed before the move, so they reflect the previous position
-                // until the next mouse event.
+                // until the next mouse event or the release.
                 room.calculateVolumesProjection();
                 // Keeps the cursor inside the control while dragging, so the element cannot be
                 // dragged out of view.

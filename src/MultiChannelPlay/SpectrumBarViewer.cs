@@ -32,11 +32,13 @@ namespace MultiChannelPlay
 
             InitializeComponent();
 
-            var timer = new System.Windows.Forms.Timer {Interval = 20};
+            timer = new System.Windows.Forms.Timer {Interval = 20};
             timer.Tick += new EventHandler(UpdateTimerFunction);
             timer.Start();
         }
         private object thisLock = new object();
+
+        private System.Windows.Forms.Timer timer;
 
         private void UpdateTimerFunction(System.Object sender, System.EventArgs e)
         {
@@ -49,9 +51,11 @@ namespace MultiChannelPlay
             {
                 if (bmp_Buffer != null)
                 {
-                    paintBars(Graphics.FromImage(bmp_Buffer));
+                    using (Graphics g = Graphics.FromImage(bmp_Buffer))
+                        paintBars(g);
                     // The display bitmap is a copy, so OnPaint never draws the buffer while it is
-                    // being written.
+                    // being written. The previous copy is released.
+                    bmp_Display?.Dispose();
                     bmp_Display = (Bitmap)bmp_Buffer.Clone();
                     Invalidate();
                     Refresh();
@@ -68,11 +72,14 @@ namespace MultiChannelPlay
         private void writeText(Graphics g, string text, int xpos, int ypos)
         {
             float emSize = 5;
-            Font drawFont = new Font(FontFamily.GenericSansSerif, emSize, FontStyle.Regular);
-            var txtsize = g.MeasureString(text, drawFont);
-            var tx = xpos - (int)txtsize.Width / 2;
-            var ty = ypos - (int)txtsize.Height / 2;
-            g.DrawString(text, drawFont, new SolidBrush(Color.Black), tx, ty);
+            using (Font drawFont = new Font(FontFamily.GenericSansSerif, emSize, FontStyle.Regular))
+            using (Brush black = new SolidBrush(Color.Black))
+            {
+                var txtsize = g.MeasureString(text, drawFont);
+                var tx = xpos - (int)txtsize.Width / 2;
+                var ty = ypos - (int)txtsize.Height / 2;
+                g.DrawString(text, drawFont, black, tx, ty);
+            }
         }
 
         private void paintBars(Graphics g)
@@ -108,6 +115,8 @@ namespace MultiChannelPlay
                     var xtext = Math.Round(fftData.AvgBounds[i] / 1000f, 0).ToString();
                     writeText(g, xtext, x + diff / 2, this.Height - 10);
                 }
+                pen.Dispose();
+                brush.Dispose();
             }
         }            
 
@@ -139,6 +148,10 @@ namespace MultiChannelPlay
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                timer.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -37,7 +37,7 @@ namespace MultichannelAsioRenderer.GUI
             this.richTextBox1.BackColor = System.Drawing.SystemColors.ButtonHighlight;
             this.richTextBox1.CausesValidation = false;
             this.richTextBox1.Cursor = System.Windows.Forms.Cursors.Default;
-            this.richTextBox1.Enabled = false;
+            this.richTextBox1.Enabled = true;
             this.richTextBox1.Location = new System.Drawing.Point(12, 68);
             this.richTextBox1.Name = "richTextBox1";
             this.richTextBox1.ReadOnly = true;

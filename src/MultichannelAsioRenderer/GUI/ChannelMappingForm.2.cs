@@ -37,7 +37,8 @@ namespace MultiChannelAsioRenderer.GUI
             {
                 asioRenderer.DSPProvider.ChannelMapping = clickableGrid1.getChannelMap();
                 // Every grid edit is written through to the provider and saved immediately, with
-                // the current input and output channel counts.
+                // the current input and output channel counts, once both formats are known.
+                if (asioRenderer.InputWaveFormat != null && asioRenderer.OutputWaveFormat != null)
                 asioRenderer.SaveDependantToRegistry(asioRenderer.InputWaveFormat.Channels, asioRenderer.OutputWaveFormat.Channels);
             }
         }

@@ -31,6 +31,8 @@ namespace MultichannelAsioRenderer.GUI
             if (audioRenderer != null && audioRenderer.DSPProvider != null)
             {
                 audioRenderer.DSPProvider.ChannelMapping = this.channelGrid.getChannelMap();
+                // Stored only once both formats are known, since the key holds their channel counts.
+                if (this.audioRenderer.InputWaveFormat != null && this.audioRenderer.OutputWaveFormat != null)
                 this.audioRenderer.Data.SaveDependantToRegistry(this.audioRenderer.InputWaveFormat.Channels, this.audioRenderer.OutputWaveFormat.Channels);
             }
         }
@@ -104,6 +106,16 @@ namespace MultichannelAsioRenderer.GUI
             return Sonic.COMHelper.NOERROR;
         }
 
+        public override Sonic.HRESULT OnDisconnect()
+        {
+            // The frame lets the page go: the renderer no longer calls it.
+            if (this.audioRenderer != null)
+            {
+                this.audioRenderer.updateData -= new EventHandler<MultichannelAsioRendererEventArgs>(updateData);
+            }
+            return base.OnDisconnect();
+        }
+
         private void buttonResetDefault_Click(object sender, EventArgs e)
         {
             if (audioRenderer == null || audioRenderer.DSPProvider == null) { return; }
@@ -146,7 +158,8 @@ namespace MultichannelAsioRenderer.GUI
                     }
                     catch (Exception)
                     {
-                        cd = null;
+                        // A file that holds no mapping leaves the current mapping as it is.
+                        return;
                     }
                 }
                 this.audioRenderer.DSPProvider.ChannelMapping = cd;

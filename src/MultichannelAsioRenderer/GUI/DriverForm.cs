@@ -50,6 +50,8 @@ namespace MultichannelAsioRenderer.GUI
 				this.BeginInvoke(new MethodInvoker(delegate() { this.updateData(sender, e); }));
 				return;
 			}
+			// A refresh queued before the page disconnected has no renderer left to show.
+			if (audioRenderer == null) return;
 
 			comboBox1.Text = AudioAdapter.Instance.DriverName;
 			instanceLabel.Text = AudioAdapter.Instance.HintText;

@@ -63,6 +63,18 @@ namespace MultiChannelAsioRenderer.GUI
            
         }
 
+        public override HRESULT OnDisconnect()
+        {
+            // The frame lets the page go: neither the renderer nor its spectrum calls it any more.
+            if (asioRenderer != null)
+            {
+                asioRenderer.updateAsioData -= updateData;
+                if (asioRenderer.DSPProvider != null)
+                    asioRenderer.DSPProvider.fftCalculated -= spectrumBarViewer1.updateFFTData;
+            }
+            return base.OnDisconnect();
+        }
+
         /// <summary>
         /// Required method for Designer support - do not modify
         /// the contents of this method with the code editor.

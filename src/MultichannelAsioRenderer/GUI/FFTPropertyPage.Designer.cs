@@ -102,6 +102,18 @@ namespace MultichannelAsioRenderer.GUI
 
 			return Sonic.COMHelper.NOERROR;
 		}
+
+		public override Sonic.HRESULT OnDisconnect()
+		{
+			// The frame lets the page go: neither the renderer nor its spectrum calls it any more.
+			if (audioRenderer != null)
+			{
+				audioRenderer.updateData -= new EventHandler<MultichannelAsioRendererEventArgs>(updateData);
+				if (audioRenderer.DSPProvider != null)
+					audioRenderer.DSPProvider.fftCalculated -= new EventHandler<FftEventArgs>(spectrumBarViewer1.updateFFTData);
+			}
+			return base.OnDisconnect();
+		}
 		#endregion
 	}
 }

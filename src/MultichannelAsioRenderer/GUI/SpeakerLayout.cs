@@ -97,6 +97,9 @@ namespace MultichannelAsioRenderer.GUI
 
             // release reference to room
             room = null;
+
+            // the control's own handle and resources
+            base.Dispose();
         }
 
         /// <summary>
@@ -201,7 +204,8 @@ namespace MultichannelAsioRenderer.GUI
             g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, 20, 20);
 
             // paint square gray
-            g.FillRectangle(new SolidBrush(getColor(System.Drawing.Color.Gray)), new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
+            using (Brush gray = new SolidBrush(getColor(System.Drawing.Color.Gray)))
+                g.FillRectangle(gray, new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
 
             // Create font and text color and size and style
             float fontSize = 10;
@@ -216,8 +220,9 @@ namespace MultichannelAsioRenderer.GUI
             int offsetY = (SPEAKER_SIZE - (int)textSize.Height) / 2;
 
             // paint speaker number into the square in the middle
+            using (Brush black = new SolidBrush(getColor(System.Drawing.Color.Black)))
             g.DrawString(speaker.speakerNumber.ToString(),
-                drawFont, new SolidBrush(getColor(System.Drawing.Color.Black)),
+                drawFont, black,
                 (int)speaker.Position.X + offsetX,
                 (int)speaker.Position.Y + offsetY);
 
@@ -251,10 +256,16 @@ namespace MultichannelAsioRenderer.GUI
             Font drawFont2 = new Font(FontFamily.GenericSansSerif, fontSize2, FontStyle.Regular);
 
             // paint gains into the speakers
+            using (Brush black = new SolidBrush(getColor(System.Drawing.Color.Black)))
             g.DrawString(speaker.volume.ToString(),
-                drawFont2, new SolidBrush(getColor(System.Drawing.Color.Black)),
+                drawFont2, black,
                 (int)speaker.Position.X + offsetX,
                 (int)speaker.Position.Y + offsetY + SPEAKER_SIZE);
+
+            // The pen and fonts are made on every paint, so they are released here.
+            pen.Dispose();
+            drawFont.Dispose();
+            drawFont2.Dispose();
         }
 
         /// <summary>
@@ -288,7 +299,8 @@ namespace MultichannelAsioRenderer.GUI
             g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE);
 
             // paint the center square gray
-            g.FillRectangle(new SolidBrush(getColor(System.Drawing.Color.Gray)), new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
+            using (Brush gray = new SolidBrush(getColor(System.Drawing.Color.Gray)))
+                g.FillRectangle(gray, new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
 
             // Create font and text color and size and style
             float fontSize = 10;
@@ -301,10 +313,13 @@ namespace MultichannelAsioRenderer.GUI
             int offsetY = (SPEAKER_SIZE - (int)textSize.Height) / 2;
 
             // paint the "U" in the middle
+            using (Brush black = new SolidBrush(getColor(System.Drawing.Color.Black)))
             g.DrawString("U",
-                drawFont, new SolidBrush(getColor(System.Drawing.Color.Black)),
+                drawFont, black,
                 (int)speaker.Position.X + offsetX,
                 (int)speaker.Position.Y + offsetY);
+            pen.Dispose();
+            drawFont.Dispose();
         }
 
         /// <summary>
@@ -325,6 +340,7 @@ namespace MultichannelAsioRenderer.GUI
                 (float)(centroid.Y - bpmVector.Y),
                 (float)(centroid.X + bpmVector.X),
                 (float)(centroid.Y + bpmVector.Y));
+            pen.Dispose();
         }
 
         /// <summary>
@@ -339,6 +355,7 @@ namespace MultichannelAsioRenderer.GUI
             // The 10-pixel offset is half of SPEAKER_SIZE and centres the circle on the centroid,
             // so keep the two in step.
             g.DrawEllipse(pen, new Rectangle((int)centroid.X - 10, (int)centroid.Y - 10, SPEAKER_SIZE, SPEAKER_SIZE));
+            pen.Dispose();
         }
 
         /// <summary>
@@ -538,6 +555,9 @@ namespace MultichannelAsioRenderer.GUI
         /// <param name="e">The arguments to the event, allow retrieval of mouse position.</param>
         private void SpeakerLayout_MouseUp(object sender, MouseEventArgs e)
         {   
+            // The volumes follow where the speaker was dropped.
+            if (dragging && room != null)
+                room.calculateVolumesProjection();
             // Any button release ends the drag. dragSpeaker keeps its last value but is ignored
             // while dragging is false.
             dragging = false;

@@ -78,6 +78,16 @@ namespace MultichannelAsioRenderer.GUI
             return COMHelper.NOERROR;
         }
 
+        public override Sonic.HRESULT OnDisconnect()
+        {
+            // The frame lets the page go: the renderer no longer calls it.
+            if (this.asioRenderer != null)
+            {
+                this.asioRenderer.updateData -= new EventHandler<MultichannelAsioRendererEventArgs>(updateData);
+            }
+            return base.OnDisconnect();
+        }
+
         private void buttonCre_Click(object sender, EventArgs e)
         {
             // The new room must reach the layout before auto-arrange, which works on the layout's
@@ -155,10 +165,10 @@ namespace MultichannelAsioRenderer.GUI
             }
             if (this.asioRenderer.SpeakerRoom.getVolumeProcessor() != null)
             {
-                // Spatial mode also drives the enable state. Checking it turns the processor and
-                // the Enable box on, and unchecking turns both off and selects UserMode.
-                this.asioRenderer.SpeakerRoom.getVolumeProcessor().Enabled = this.checkBoxSpatialMode.Checked;
-                this.checkBoxEnable.Checked = this.checkBoxSpatialMode.Checked;
+                // Checking spatial mode turns the processor and the Enable box on; unchecking
+                // selects UserMode and leaves the enable state as it is.
+                this.asioRenderer.SpeakerRoom.getVolumeProcessor().Enabled |= this.checkBoxSpatialMode.Checked;
+                this.checkBoxEnable.Checked |= this.checkBoxSpatialMode.Checked;
                 if (this.checkBoxSpatialMode.Checked)
                 {
                     this.asioRenderer.SpeakerRoom.volumeProjectionMode = VirtualSpeakerRoom.VolumeProjectionMode.SpatialMode;
@@ -168,7 +178,7 @@ namespace MultichannelAsioRenderer.GUI
                     this.asioRenderer.SpeakerRoom.volumeProjectionMode = VirtualSpeakerRoom.VolumeProjectionMode.UserMode;
                 }
 
-                this.speakerLayout1.Enabled = this.checkBoxSpatialMode.Checked;
+                this.speakerLayout1.Enabled = this.checkBoxEnable.Checked;
             }
         }
     }

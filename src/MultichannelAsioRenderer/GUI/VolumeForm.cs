@@ -58,10 +58,12 @@ namespace MultichannelAsioRenderer.GUI
                     if(c is Label && c.Text.StartsWith("Channel"))
                     {
                         this.Controls.Remove(c);
+                        c.Dispose();
                     }
                     if(c is VolumeSlider && !c.Name.Equals("masterVolume"))
                     {
                         this.Controls.Remove(c);
+                        c.Dispose();
                     }
                 }
                 this.SuspendLayout();
@@ -114,6 +116,16 @@ namespace MultichannelAsioRenderer.GUI
             asioRenderer.updateData += new EventHandler<MultichannelAsioRendererEventArgs>(updateData);
             updateData(null, null);
             return COMHelper.NOERROR;
+        }
+
+        public override Sonic.HRESULT OnDisconnect()
+        {
+            // The frame lets the page go: the renderer no longer calls it.
+            if (this.asioRenderer != null)
+            {
+                this.asioRenderer.updateData -= new EventHandler<MultichannelAsioRendererEventArgs>(updateData);
+            }
+            return base.OnDisconnect();
         }    
    
         private void masterVolume_VolumeChanged(object sender, EventArgs e)

@@ -73,6 +73,18 @@ namespace MultichannelAudioRenderer.GUI
             return COMHelper.NOERROR;
         }
 
+        public override HRESULT OnDisconnect()
+        {
+            // The frame lets the page go: neither the renderer nor its spectrum calls it any more.
+            if (audioRenderer != null)
+            {
+                audioRenderer.updateData -= updateData;
+                if (audioRenderer.DSPProvider != null)
+                    audioRenderer.DSPProvider.fftCalculated -= spectrumBarViewer1.updateFFTData;
+            }
+            return base.OnDisconnect();
+        }
+
 
         #region Component Designer generated code
         /// <summary>

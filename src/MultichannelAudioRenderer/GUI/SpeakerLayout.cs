@@ -63,6 +63,9 @@ namespace MultichannelAudioRenderer.GUI
             }
 
             this.room = null;
+
+            // the control's own handle and resources
+            base.Dispose();
         }
 
         private void TimerFunction(Object o, EventArgs e)
@@ -132,7 +135,8 @@ namespace MultichannelAudioRenderer.GUI
             Pen pen = new Pen(getColor(Color.Blue), 2);
             // Position is the square's top-left corner, not its centre.
             g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE);
-            g.FillRectangle(new SolidBrush(getColor(Color.Gray)), new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
+            using (Brush solid = new SolidBrush(getColor(Color.Gray)))
+            g.FillRectangle(solid, new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
             
             // Paint speaker number in the middle of the rectangle
             float fontSize = 10;
@@ -142,7 +146,8 @@ namespace MultichannelAudioRenderer.GUI
             // E.g. a 14 px wide label gives offset 3.
             int offsetX = (SPEAKER_SIZE - (int)textSize.Width) / 2;
             int offsetY = (SPEAKER_SIZE - (int)textSize.Height) / 2;
-            g.DrawString(speaker.speakerNumber.ToString(), font, new SolidBrush(getColor(Color.Black)),
+            using (Brush solid = new SolidBrush(getColor(Color.Black)))
+            g.DrawString(speaker.speakerNumber.ToString(), font, solid,
                 new PointF((int)speaker.Position.X + offsetX, (int)speaker.Position.Y + offsetY));
 
             // The projection is relative to the speaker, so it is added to Position to get an
@@ -168,8 +173,12 @@ namespace MultichannelAudioRenderer.GUI
             Font fontBelow = new Font(FontFamily.GenericSansSerif, fontSize, FontStyle.Regular);            
             // Reuses the number's offsetX, so the volume lines up under the number, one square
             // lower.
-            g.DrawString(speaker.volume.ToString(), fontBelow, new SolidBrush(getColor(Color.Black)),
+            using (Brush solid = new SolidBrush(getColor(Color.Black)))
+            g.DrawString(speaker.volume.ToString(), fontBelow, solid,
                 new PointF((int)speaker.Position.X + offsetX, (int)speaker.Position.Y + offsetY + SPEAKER_SIZE));
+            pen.Dispose();
+            font.Dispose();
+            fontBelow.Dispose();
         }
 
         // Paint user with yellow color
@@ -199,7 +208,8 @@ namespace MultichannelAudioRenderer.GUI
 
             Pen pen = new Pen(getColor(Color.Yellow), 2);
             g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE);
-            g.FillRectangle(new SolidBrush(getColor(Color.Gray)), new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
+            using (Brush solid = new SolidBrush(getColor(Color.Gray)))
+            g.FillRectangle(solid, new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
             
             // Paint user letter in the middle of the rectangle
             float fontSize = 10;
@@ -207,9 +217,11 @@ namespace MultichannelAudioRenderer.GUI
             SizeF textSize = g.MeasureString("U", font);
             int offsetX = (SPEAKER_SIZE - (int)textSize.Width) / 2;
             int offsetY = (SPEAKER_SIZE - (int)textSize.Height) / 2;
-            g.DrawString("U", font, new SolidBrush(getColor(Color.Black)),
-                new PointF((int)speaker.Position.X + offsetX, (int)speaker.Position.Y + offsetY));         
-      
+            using (Brush solid = new SolidBrush(getColor(Color.Black)))
+            g.DrawString("U", font, solid,
+                new PointF((int)speaker.Position.X + offsetX, (int)speaker.Position.Y + offsetY));
+            pen.Dispose();
+            font.Dispose();
         }
 
         private void paintBpmLine(Graphics g)
@@ -219,6 +231,7 @@ namespace MultichannelAudioRenderer.GUI
             Vector2D bpmLine = room.getBpmLine() * 80;
 
             g.DrawLine(pen, (float)(centroid.X - bpmLine.X), (float)(centroid.Y - bpmLine.Y), (float)(centroid.X + bpmLine.X), (float)(centroid.Y + bpmLine.Y));
+            pen.Dispose();
         }
 
         private void paintCentroid(Vector2D centroid, Graphics g)
@@ -226,6 +239,7 @@ namespace MultichannelAudioRenderer.GUI
             Pen pen = new Pen(getColor(Color.Red), 2);
             // The hard-coded 10 is half of SPEAKER_SIZE, so the circle is centred on the centroid.
             g.DrawEllipse(pen, new Rectangle((int)centroid.X - 10, (int)centroid.Y - 10, SPEAKER_SIZE, SPEAKER_SIZE));
+            pen.Dispose();
         }
 
 
@@ -347,6 +361,9 @@ namespace MultichannelAudioRenderer.GUI
 
         private void SpeakerLayout_MouseUp(object sender, MouseEventArgs e)
         {
+            // The volumes follow where the speaker was dropped.
+            if (dragging && room != null)
+                room.calculateVolumesProjection();
             // Remove clipping
             dragging = false;
             // Any button release ends the drag; Rectangle.Empty removes the cursor clip.
@@ -358,6 +375,13 @@ namespace MultichannelAudioRenderer.GUI
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            // The standard disposal path stops the timer too.
+            if (disposing && timer != null)
+            {
+                timer.Enabled = false;
+                timer.Dispose();
+                timer = null;
             }
             base.Dispose(disposing);
         }

@@ -87,6 +87,16 @@ namespace MultichannelAudioRenderer.GUI
             return COMHelper.NOERROR;
         }
 
+        public override HRESULT OnDisconnect()
+        {
+            // The frame lets the page go: the renderer no longer calls it.
+            if (audioRenderer != null)
+            {
+                audioRenderer.updateData -= updateData;
+            }
+            return base.OnDisconnect();
+        }
+
 
 
         private void buttonCre_Click(object sender, EventArgs e)
@@ -190,8 +200,8 @@ namespace MultichannelAudioRenderer.GUI
                 audioRenderer.SpeakerRoom.getVolumeProcessor().Enabled = checkBoxEnable.Checked;
                 // The processor state written just above is the enable box's value before this
                 // line changes it. The resulting enable handler then writes the new value.
-                // Checking spatial mode turns enabling on, and unchecking turns it off.
-                checkBoxEnable.Checked = checkBoxSpatialMode.Checked;
+                // Checking spatial mode turns enabling on; unchecking leaves it as it is.
+                checkBoxEnable.Checked |= checkBoxSpatialMode.Checked;
                 if(checkBoxSpatialMode.Checked)
                 {
                     audioRenderer.SpeakerRoom.volumeProjectionMode = VirtualSpeakerRoom.VolumeProjectionMode.SpatialMode;
@@ -200,7 +210,7 @@ namespace MultichannelAudioRenderer.GUI
                 {
                     audioRenderer.SpeakerRoom.volumeProjectionMode = VirtualSpeakerRoom.VolumeProjectionMode.UserMode;
                 }
-                speakerLayout1.Enabled = checkBoxSpatialMode.Checked;
+                speakerLayout1.Enabled = checkBoxEnable.Checked;
             }
             audioRenderer.SaveDependantToRegistry(audioRenderer.InputWaveFormat.Channels, audioRenderer.OutputWaveFormat.Channels);
         }

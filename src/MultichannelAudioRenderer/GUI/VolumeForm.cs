@@ -56,10 +56,12 @@ namespace MultichannelAudioRenderer.GUI
                     if (ctl is Label && ctl.Text.StartsWith("Channel"))
                     {
                         this.Controls.Remove(ctl);
+                        ctl.Dispose();
                     }
                     if (ctl is VolumeSlider && !ctl.Name.Equals("masterVolume"))
                     {
                         this.Controls.Remove(ctl);
+                        ctl.Dispose();
                     }
                 }
                 this.SuspendLayout();
@@ -126,6 +128,16 @@ namespace MultichannelAudioRenderer.GUI
 
 
             return COMHelper.NOERROR;
+        }
+
+        public override HRESULT OnDisconnect()
+        {
+            // The frame lets the page go: the renderer no longer calls it.
+            if (audioRenderer != null)
+            {
+                audioRenderer.updateData -= updateData;
+            }
+            return base.OnDisconnect();
         }
 
         private void masterVolume_VolumeChanged(object sender, EventArgs e)
