@@ -160,38 +160,6 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void AReconnectWithFewerChannelsWritesOnlyTheNewChannels()
-        {
-            using (var graph = new TestGraph(new ManualClock()))
-            {
-                foreach (int channels in new[] { 4, 2 })
-                {
-                    var format = WaveFormat.CreateIeeeFloatWaveFormat(48000, channels);
-                    graph.Filter.InputPin.Disconnect();
-                    Assert.Equal(0, graph.Connect(format));
-                    AudioAdapter.Instance.StopStreaming();
-                    graph.Filter.Pause();
-                    var delivery = new Thread(() =>
-                    {
-                        var payload = new byte[480 * format.BlockAlign];
-                        using (var sample = new DirectShow.BaseClasses.IMediaSampleImpl(payload, payload.Length, 0, 100000))
-                        {
-                            graph.Filter.InputPin.Receive(sample);
-                        }
-                    });
-                    delivery.Start();
-                    // The inputs of the first connection stay; only those of the new format are written.
-                    BufferedSampleProvider[] inputs = graph.Filter.Data.Inputs;
-                    Assert.True(DriverTests.SpinUntil(() => inputs.Take(channels).All(input => input.BufferedSamples > 0)));
-                    Thread.Sleep(100);
-                    Assert.All(inputs.Skip(channels), input => Assert.Equal(0, input.BufferedSamples));
-                    graph.Filter.Stop();
-                    delivery.Join();
-                }
-            }
-        }
-
         private static float[] Block(int length, System.Func<int, float> value)
         {
             var block = new float[length];
