@@ -346,15 +346,15 @@ namespace MultichannelAsioRenderer
                         if (instance == null)
                         {
                             instance = new AudioAdapter();
-                            string n = "*********************** Created new SINGLETON **********************";
-                            Instance._LOGSRV.SendString(n);
-                            string n2 = "* This is JALLENIA Multichannel Asio Renderer Version " + AboutForm.VERSION_STRING + " ";
+                            string banner = "*********************** Created new SINGLETON **********************";
+                            Instance._LOGSRV.SendString(banner);
+                            string versionLine = "* This is JALLENIA Multichannel Asio Renderer Version " + AboutForm.VERSION_STRING + " ";
                             // Pads the version line with spaces so its closing '*' lines up with
                             // the banner width; this needs the version line to be shorter than the
                             // banner.
-                            n2 = n2 + new string(' ', n.Length - n2.Length - 1) + "*";
-                            Instance._LOGSRV.SendString(n2);
-                            Instance._LOGSRV.SendString(new string('*', n.Length));
+                            versionLine = versionLine + new string(' ', banner.Length - versionLine.Length - 1) + "*";
+                            Instance._LOGSRV.SendString(versionLine);
+                            Instance._LOGSRV.SendString(new string('*', banner.Length));
                             // Settings are loaded after the instance is stored, because loading
                             // calls back through Instance.
                             Instance.LoadFromRegistry();
@@ -808,28 +808,28 @@ namespace MultichannelAsioRenderer
                 {
                     return (0);
                 }
-                float n = 0;
-                int nn = 0;
+                float utilization = 0;
+                int rendererCount = 0;
                 foreach (IRendererData r in renderers)
                 {
                     if (r.Renderer != null)
                     {
-                        float nnn = r.Renderer.GetBufferAvgUtilization();
+                        float rendererUtilization = r.Renderer.GetBufferAvgUtilization();
                         // Renderers that report zero utilization are left out of the average, so
                         // idle renderers do not pull it down.
-                        if (nnn > 0)
+                        if (rendererUtilization > 0)
                         {
-                            n = n + nnn;
-                            nn++;
+                            utilization = utilization + rendererUtilization;
+                            rendererCount++;
                         }
                     }
                 }
-                if (nn > 0)
+                if (rendererCount > 0)
                 {
-                    n = n / nn;
+                    utilization = utilization / rendererCount;
                 }
 
-                return (n);
+                return (utilization);
             }
         }
 

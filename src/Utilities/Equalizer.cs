@@ -15,7 +15,7 @@ namespace Utilities
     {
         private readonly EqualizerBand[] bands;
         private readonly BiQuadFilter[,] filters;
-        private readonly BiQuadFilter[,] filters2;
+        private readonly BiQuadFilter[,] lowPassFilters;
         private readonly int bandCount;
         private readonly int channels;
         private readonly WaveFormat waveFormat;
@@ -28,7 +28,7 @@ namespace Utilities
             bandCount = bands.Length;
             channels = waveFormat.Channels;
             filters = new BiQuadFilter[channels, bands.Length];
-            filters2 = new BiQuadFilter[channels, bands.Length];
+            lowPassFilters = new BiQuadFilter[channels, bands.Length];
             CreateFilters();
 
         }
@@ -47,10 +47,10 @@ namespace Utilities
                 }
                 for (var c2 = 0; c2 < channels; c2++)
                 {
-                    if (filters2[c2, n] == null)
-                        filters2[c2, n] = BiQuadFilter.LowPassFilter(waveFormat.SampleRate, 20000, 2);
+                    if (lowPassFilters[c2, n] == null)
+                        lowPassFilters[c2, n] = BiQuadFilter.LowPassFilter(waveFormat.SampleRate, 20000, 2);
                     else
-                        filters2[c2, n].SetLowPassFilter(waveFormat.SampleRate, 20000, 2);
+                        lowPassFilters[c2, n].SetLowPassFilter(waveFormat.SampleRate, 20000, 2);
                 }
             }
 
@@ -71,7 +71,7 @@ namespace Utilities
                     buffer[offset + i] = filters[ch, band].Transform(buffer[offset + i]);
                     // One low-pass per channel; cascading it per band would multiply its resonance.
                     if (band == 0)
-                        buffer[offset + i] = filters2[ch, band].Transform(buffer[offset + i]);
+                        buffer[offset + i] = lowPassFilters[ch, band].Transform(buffer[offset + i]);
                 }
             }
         }

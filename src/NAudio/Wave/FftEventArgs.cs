@@ -144,18 +144,18 @@ namespace NAudio.Wave
             for (int i = 0; i < result.Length; i++)
             {
                 int j = i*2;
-                float re1 = Math.Abs(buffer[j].X * buffer[j].X + buffer[j].Y*buffer[j].Y);
-                float re2 = Math.Abs(buffer[j + 1].X*buffer[j+1].X + buffer[j + 1].Y * buffer[j + 1].Y);
+                float power1 = Math.Abs(buffer[j].X * buffer[j].X + buffer[j].Y*buffer[j].Y);
+                float power2 = Math.Abs(buffer[j + 1].X*buffer[j+1].X + buffer[j + 1].Y * buffer[j + 1].Y);
                 // If either bin of the pair is exactly zero, the pair gets a floor value of 1
                 // instead of its sum.
-                if(re1 == 0 || re2 == 0)
+                if(power1 == 0 || power2 == 0)
                 {
                     result[i] = 1;
                 }
                 else
                 {
-                    result[i] = (float)Math.Abs(Math.Sqrt(re1));
-                    result[i] += (float)Math.Abs(Math.Sqrt(re2));
+                    result[i] = (float)Math.Abs(Math.Sqrt(power1));
+                    result[i] += (float)Math.Abs(Math.Sqrt(power2));
                     result[i] = (float)Math.Abs(result[i]);
                 }
                 // Min and max ignore roughly the lowest tenth of the bins, so strong low-frequency

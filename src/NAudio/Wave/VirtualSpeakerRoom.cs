@@ -485,11 +485,11 @@ namespace NAudio.Wave
             double shortest = (user.Position - list[0].Position).Length();
             for (int i = 0; i < list.Count; i++)
             {
-                double tman = (user.Position - list[i].Position).Length();
-                if (tman < shortest)
+                double distance = (user.Position - list[i].Position).Length();
+                if (distance < shortest)
                 {
                     index = i;
-                    shortest = tman;
+                    shortest = distance;
                 }
             }
             return index;

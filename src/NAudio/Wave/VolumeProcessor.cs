@@ -258,7 +258,7 @@ namespace NAudio.Wave
             try
             {
                 // Even channels (front left, ...) use the left gain and odd channels use the right gain.
-                SmoothingParameter rorl = (channel % 2 == 0) ? this.leftVolume[channel] : this.rightVolume[channel];
+                SmoothingParameter balanceVolume = (channel % 2 == 0) ? this.leftVolume[channel] : this.rightVolume[channel];
                 int end = offset + count;
                 for (int i = offset; i < end; i++)
                 {
@@ -266,8 +266,8 @@ namespace NAudio.Wave
                     // sample of this channel.
                     double localVolume = volumes[channel].Value;
                     double localMaster = masterVolume[channel].Value;
-                    double rightLoffume = rorl.Value;
-                    float extra = (float)(buffer[i] * localVolume * localMaster * rightLoffume);
+                    double localBalance = balanceVolume.Value;
+                    float extra = (float)(buffer[i] * localVolume * localMaster * localBalance);
                     buffer[i] = extra;
                 }
             } catch(Exception)
