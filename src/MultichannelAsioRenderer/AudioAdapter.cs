@@ -239,7 +239,7 @@ namespace MultichannelAsioRenderer
             // PREBUFFER is in 100 ns units (1E+7 per second), so it is 1,000,000 units or 100 ms;
             // at 48000 Hz this gives 100000 * 48000 / 1E+7 = 4800 sample frames. Throws if no
             // output format has been chosen yet.
-            get { return (long)((double)PREBUFFER * (double)outputWaveFormat.SampleRate / 1E+7); }
+            get { return (long)((double)PREBUFFER * outputWaveFormat.SampleRate / 1E+7); }
         }
 
         //

@@ -141,14 +141,14 @@ namespace MultichannelAsioRenderer
                     // The result is in 100-nanosecond units (ms × 10000). The buffer duration is
                     // added to the requested WASAPI latency. For example, 480 frames at 48000 Hz
                     // is 10 ms, or 100000 units, plus 50 ms × 10000 = 500000, giving 600000.
-                    return (int)( ( (float)wasApiOut.BufferSize / (float)provider.WaveFormat.SampleRate) * 1000 * 10000 ) + (wasApiOut.LatencyMs * 10000);
+                    return (int)( ( (float)wasApiOut.BufferSize / provider.WaveFormat.SampleRate) * 1000 * 10000 ) + (wasApiOut.LatencyMs * 10000);
                 }
                 else if (currentDevice.DeviceType == AudioOutputDeviceType.AsioDevice && asioOut != null)
                 {
                     // For ASIO only the driver buffer duration counts, with no extra latency term.
                     // For example, 512 frames at 48000 Hz is about 10.67 ms, which gives 106666
                     // after truncation.
-                    return (int)( ( (float)asioOut.Driver.CurrentBufferSize / (float)provider.WaveFormat.SampleRate) * 1000 * 10000 );
+                    return (int)( ( (float)asioOut.Driver.CurrentBufferSize / provider.WaveFormat.SampleRate) * 1000 * 10000 );
                 }
                 return 0;
             }
@@ -538,7 +538,7 @@ namespace MultichannelAsioRenderer
 
                 asioOut = newAsioOut(currentDevice.DeviceName);
                 // Zero input channels are opened, so the driver is used for playback only.
-                asioOut.InitRecordAndPlayback(provider, 0, (int)-1);
+                asioOut.InitRecordAndPlayback(provider, 0, -1);
             }
             catch (Exception e)
             {

@@ -747,7 +747,7 @@ namespace MultichannelAsioRenderer
 
             // dtStreamNow - startTime is measured in 100 ns units, so any sample more than 1 ms
             // late is refused here and never scheduled.
-            if ((dtStreamNow - startTime) > (long)10000)
+            if ((dtStreamNow - startTime) > 10000)
             {
                 return false;
             }
@@ -756,7 +756,7 @@ namespace MultichannelAsioRenderer
             // BlockAlign gives frames, dividing by (SampleRate * rate / 1e7) gives 100 ns units,
             // and dividing by 10000 gives ms. For example, 19200 bytes with BlockAlign 4 at 48000
             // Hz and rate 1.0 is 4800 frames, which is 1,000,000 units, or 100 ms.
-            long length = (long)((long)pMediaSample.GetActualDataLength() / (double)InputWaveFormat.BlockAlign / ((double)InputWaveFormat.SampleRate * playbackRate / (double)10000000)) / 10000;
+            long length = (long)(pMediaSample.GetActualDataLength() / (double)InputWaveFormat.BlockAlign / (InputWaveFormat.SampleRate * playbackRate / 10000000)) / 10000;
             long completeWaveformDuration = ((endTime - startTime) / 10000);
             // When the byte-derived duration differs from the timestamp span, the timestamps are
             // taken to be at normal speed and are divided by the playback rate.

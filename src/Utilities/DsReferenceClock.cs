@@ -116,7 +116,7 @@ namespace Utilities
                     // only scales time from here on and stream time never jumps. Example: freq
                     // 10,000,000 and a delta of 5,000,000 ticks is 0.5 s, giving 5,000,000 units
                     // at rate 1.0 or 10,000,000 at rate 2.0.
-                    ulong timeElapsed = (ulong)(realTime - _lastTime);
+                    ulong timeElapsed = realTime - _lastTime;
                     _lastTime = realTime;
                     double deltaT = (double)timeElapsed / _freq;		//time passed in seconds
                     // The fraction of a unit is carried to the next call, so short calls lose no time.

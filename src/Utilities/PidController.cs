@@ -36,12 +36,12 @@ namespace Utilities
             double error = SetPoint - ProcessVariable;
 
             // Integrate the error and determine the integral term.
-            IntegralTerm += (error * (double)(timeSinceLastUpdate.Ticks));
+            IntegralTerm += (error * timeSinceLastUpdate.Ticks);
             double Iterm = GainIntegral * IntegralTerm;
 
             // Differentiate the Process Variable and determine the derivative term.
             double derivativeError = (ProcessVariable - ProcessVariableLast);
-            double derivativeTime = (double)timeSinceLastUpdate.Ticks;
+            double derivativeTime = timeSinceLastUpdate.Ticks;
             // No time passed: no derivative, instead of a division by zero.
             double DTerm = derivativeTime == 0 ? 0 : GainDerivative * (derivativeError / derivativeTime);
 

@@ -190,7 +190,7 @@ namespace NAudio.Wave
                 // Hz stereo is 1 s.
                 return TimeSpan.FromSeconds(
                     (double)BufferLength / 
-                    (double)(waveFormat.SampleRate * waveFormat.Channels));
+                    (waveFormat.SampleRate * waveFormat.Channels));
             }
             set
             {
@@ -226,7 +226,7 @@ namespace NAudio.Wave
             {
                 return TimeSpan.FromSeconds(
                     (double)BufferedSamples / 
-                    (double)(waveFormat.SampleRate * waveFormat.Channels));
+                    (waveFormat.SampleRate * waveFormat.Channels));
             }
         }
 

@@ -280,14 +280,14 @@ namespace NAudio.Wave
                 {
                     IDSPSampleProvider ssp = this.ExistsRenderer(il[n], inputs, outputWaveFormat);
                     if (ssp == null)
-                        il[n] = new WdlResamplingSampleProvider(il[n], (int)outputWaveFormat.SampleRate, true, 0, hqResampling);
+                        il[n] = new WdlResamplingSampleProvider(il[n], outputWaveFormat.SampleRate, true, 0, hqResampling);
                     else
                     {
                         // A reused resampler is retargeted to the current output rate and
                         // resampling mode.
                         if (ssp is WdlResamplingSampleProvider)
                         {
-                            ((WdlResamplingSampleProvider)ssp).SetOutputSampleRate((int)outputWaveFormat.SampleRate);
+                            ((WdlResamplingSampleProvider)ssp).SetOutputSampleRate(outputWaveFormat.SampleRate);
                             ((WdlResamplingSampleProvider)ssp).SetMode(true, 2, hqResampling);
                         }
                         il[n] = ssp;
@@ -643,7 +643,7 @@ namespace NAudio.Wave
             }
 
             // The spectrum is taken from the whole output block after mixing.
-            CalculateFFT(buffer, offset, count, (int)(this.WaveFormat.SampleRate));
+            CalculateFFT(buffer, offset, count, this.WaveFormat.SampleRate);
 
             // Rate matching and read timing are done only by renderers that are not the output
             // renderer. AvgReadTime is a halving average.

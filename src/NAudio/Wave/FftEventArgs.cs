@@ -156,7 +156,7 @@ namespace NAudio.Wave
                 {
                     result[i] = (float)Math.Abs(Math.Sqrt(power1));
                     result[i] += (float)Math.Abs(Math.Sqrt(power2));
-                    result[i] = (float)Math.Abs(result[i]);
+                    result[i] = Math.Abs(result[i]);
                 }
                 // Min and max ignore roughly the lowest tenth of the bins, so strong low-frequency
                 // content does not set the normalisation range.

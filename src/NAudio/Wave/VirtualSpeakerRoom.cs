@@ -140,7 +140,7 @@ namespace NAudio.Wave
                     // 0 and the average becomes NaN, which the NaN check below catches.
                     var count = mags.Length / ourSpeakers.Count;
                     float tempEnergy = 0;
-                    for (int j = (int)(count * i); j < count * (i + 1); j++)
+                    for (int j = count * i; j < count * (i + 1); j++)
                     {
                         if (args.BarHeight != 0)
                         {

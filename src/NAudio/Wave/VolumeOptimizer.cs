@@ -37,7 +37,7 @@ namespace NAudio.Wave
                     // sample toward the last peak.
                     calculatedVolume += (max - oldVolume) / (buffer.Length - 1);
                 }
-                buffer[i] = (float)((buffer[i] * calculatedVolume)/2);
+                buffer[i] = (buffer[i] * calculatedVolume)/2;
             }
             oldVolume = max;
         }
