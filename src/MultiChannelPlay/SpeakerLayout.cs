@@ -93,7 +93,7 @@ namespace MultiChannelPlay
         private void paintSpeaker(VirtualSpeaker speaker, Graphics g)
         {
             Pen pen = new Pen(getColor(Color.Blue), 2);
-            g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, 20, 20);
+            g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE);
             using (Brush solid = new SolidBrush(getColor(Color.Gray)))
             g.FillRectangle(solid, new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
             float emSize = 10;
@@ -150,7 +150,7 @@ namespace MultiChannelPlay
 
             }
             Pen pen = new Pen(getColor(Color.Yellow), 2);
-            g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, 20, 20);
+            g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE);
             using (Brush solid = new SolidBrush(getColor(Color.Gray)))
             g.FillRectangle(solid, new Rectangle((int)speaker.Position.X, (int)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE));
             var speakerText = "U";

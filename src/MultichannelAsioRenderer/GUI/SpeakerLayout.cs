@@ -201,7 +201,7 @@ namespace MultichannelAsioRenderer.GUI
             System.Drawing.Pen pen = new System.Drawing.Pen(getColor(System.Drawing.Color.Blue), 2);
 
             // paint a basic square background
-            g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, 20, 20);
+            g.DrawRectangle(pen, (float)speaker.Position.X, (float)speaker.Position.Y, SPEAKER_SIZE, SPEAKER_SIZE);
 
             // paint square gray
             using (Brush gray = new SolidBrush(getColor(System.Drawing.Color.Gray)))
