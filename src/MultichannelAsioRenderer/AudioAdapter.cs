@@ -1576,8 +1576,7 @@ namespace MultichannelAsioRenderer
             string processID = "MultichannelAsioRenderer::AudioOut" + " " + Process.GetCurrentProcess().Id.ToString();
             byte[] processNameBytes = unicodeEncoding.GetBytes(processID);
 
-            int result = OleHelper.CreateItemMoniker(environmentHintBytes, processNameBytes, out moniker);
-            return result;
+            return OleHelper.CreateItemMoniker(environmentHintBytes, processNameBytes, out moniker);
         }
 
 

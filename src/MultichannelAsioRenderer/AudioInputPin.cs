@@ -24,8 +24,6 @@ namespace MultichannelAsioRenderer
         ///
         public override int Disconnect()
         {
-            MultichannelAsioRenderer filter = ((MultichannelAsioRenderer)(m_Filter));
-
             int hr = base.Disconnect();
 
             // Runs after the base disconnect whatever its result, so every call writes this log

@@ -681,8 +681,7 @@ namespace MultichannelAsioRenderer
         }
         private List<int> getAsioSampleRates(AudioOutputDevice dev)
         {
-            List<int> sampleratesList = sampleRates;
-            return sampleratesList;
+            return sampleRates;
         }
 
         public WaveFormat getWasApiMixFormat()

@@ -1099,8 +1099,7 @@ namespace MultichannelAsioRenderer
         {
             EraseBuffers();
             AudioAdapter.Instance._LOGSRV.SendString("EndofStream");
-            int result = base.EndOfStream();
-            return result;
+            return base.EndOfStream();
         }
 
         private double playbackRate = 1.0;

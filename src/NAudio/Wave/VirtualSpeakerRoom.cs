@@ -118,10 +118,9 @@ namespace NAudio.Wave
             this.calculateVolumesProjection();
             lock (this)
             {
-                FftEventArgs args = (FftEventArgs)e;
-                float[] magnitudes = args.Magnitudes;
+                float[] magnitudes = e.Magnitudes;
                 if (magnitudes == null) return;
-                float[] mags = args.FrequencyBars;
+                float[] mags = e.FrequencyBars;
 
                 float extent = (float)this.getExtent().Length();
 
@@ -142,9 +141,9 @@ namespace NAudio.Wave
                     float tempEnergy = 0;
                     for (int j = count * i; j < count * (i + 1); j++)
                     {
-                        if (args.BarHeight != 0)
+                        if (e.BarHeight != 0)
                         {
-                            tempEnergy += (1 / args.BarHeight * System.Math.Abs(mags[j])) * extent;
+                            tempEnergy += (1 / e.BarHeight * System.Math.Abs(mags[j])) * extent;
                         }
                     }
                     weightedAverages[i] = tempEnergy / count;
@@ -198,13 +197,12 @@ namespace NAudio.Wave
 
         public void FFTSpacialMapping(object sender, FftEventArgs e)
         {
-            FftEventArgs args = (FftEventArgs)e;
             Vector2D mid = this.calculateCentroid();
             Vector2D extent = this.getExtent();
             Vector2D userPosition;
             Vector2D balancedPointVector = new Vector2D(0, 0);
             //Get the audio frequency magnitudes
-            float[] mags = reduceArray(args.FrequencyBars, args.FrequencyBars.Length - 9);
+            float[] mags = reduceArray(e.FrequencyBars, e.FrequencyBars.Length - 9);
             float highest = mags.Max() - mags.Min();
             if(highest == 0)
             {
@@ -225,7 +223,7 @@ namespace NAudio.Wave
 
                 // stepCounter only changes the starting angle of the next call, not the angles
                 // used in this loop.
-                if (mags[i] > args.BarHeight)
+                if (mags[i] > e.BarHeight)
                 {
                     stepCounter += 45;
                 }
@@ -270,8 +268,7 @@ namespace NAudio.Wave
             // A throw-away -1 entry used with SpeakerComparer to filter out the listener. Except
             // also removes duplicate speaker numbers.
             List<VirtualSpeaker> users = new List<VirtualSpeaker> { new VirtualSpeaker(-1) };
-            List<VirtualSpeaker> onlySpeakers = speakers.Except(users, new SpeakerComparer()).ToList();
-            return onlySpeakers;
+            return speakers.Except(users, new SpeakerComparer()).ToList();
         }
 
         public List<VirtualSpeaker> getAllElements()
