@@ -550,7 +550,7 @@ namespace MultiChannelAsioRenderer
                 _data = new byte[length];
                 Marshal.Copy(ptr, _data, 0, length);
 
-                float[] floatbufferLeft = NAudio.Utils.SampleConverter.ConvertToeee(this.InputWaveFormat, _data);
+                float[] floatbufferLeft = NAudio.Utils.SampleConverter.ConvertToIeee(this.InputWaveFormat, _data);
                 // Frames in this sample. Each per-channel buffer holds one value per frame.
                 int bufferlength = floatbufferLeft.Length / InputWaveFormat.Channels;
                 float[][] floatbufferChannels = new float[InputWaveFormat.Channels][];

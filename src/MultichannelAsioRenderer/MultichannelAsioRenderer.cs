@@ -521,7 +521,7 @@ namespace MultichannelAsioRenderer
                     return;
                 }
 
-                audioBuffer = NAudio.Utils.SampleConverter.ConvertToeee(InputWaveFormat, pbyte, length);
+                audioBuffer = NAudio.Utils.SampleConverter.ConvertToIeee(InputWaveFormat, pbyte, length);
 
                 int sampleCountPerChannel = audioBuffer.Length / InputWaveFormat.Channels;
 

@@ -572,7 +572,7 @@ namespace MultichannelAudioRenderer {
             int size = pSample.GetActualDataLength();
             _data = new byte[size];
             Marshal.Copy(ptr, _data, 0, size);
-            float[] wavFormat = SampleConverter.ConvertToeee(InputWaveFormat, _data);
+            float[] wavFormat = SampleConverter.ConvertToIeee(InputWaveFormat, _data);
 
             int nSamples = wavFormat.Length / InputWaveFormat.Channels;
             float[][] deinterlaced = new float[InputWaveFormat.Channels][];

@@ -10,7 +10,7 @@ namespace NAudio.Utils
         /// Converts interleaved PCM (8, 16, 24 or 32 bit) or IEEE float samples, also in a
         /// WAVE_FORMAT_EXTENSIBLE format, to interleaved floats in -1..1.
         /// </summary>
-        public static unsafe float[] ConvertToeee(WaveFormat format, byte* data, int lengthBytes)
+        public static unsafe float[] ConvertToIeee(WaveFormat format, byte* data, int lengthBytes)
         {
             var extensible = format as WaveFormatExtensible;
             bool isFloat = format.Encoding == WaveFormatEncoding.IeeeFloat
